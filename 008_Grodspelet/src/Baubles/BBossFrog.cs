@@ -2,12 +2,10 @@ using System;
 using Grodspelet.World;
 using Grodspelet.Behaviours;
 using Grodspelet.Creatures;
-using Grodspelet.Misc;
 using HelperMachine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MessageMachine;
-using BasicParts;
 
 namespace Grodspelet.Baubles
 {

@@ -156,7 +156,7 @@ namespace Grodspelet.Behaviours
                     // reaches the bottom, or the boss floor in boss mode.
                     if (target.Health == 0)
                     {
-                        if ((s.Position.Y > ScreenBounds.Bottom + 100) || (GameState.bossMode && s.Position.Y >= ScreenBounds.Bottom - ObjectManager.boss.floorLevel && target.Alive))
+                        if ((s.Position.Y > Grodspelet.ScreenBounds.Bottom + 100) || (GameState.bossMode && s.Position.Y >= Grodspelet.ScreenBounds.Bottom - ObjectManager.boss.floorLevel && target.Alive))
                         {
                             // Runs once per conversion: sends the converted message and starts the
                             // DEATHTIME countdown before the pair is replaced.
@@ -232,7 +232,7 @@ namespace Grodspelet.Behaviours
                             {
                                 // Distance from the enemy to the bottom edge drives the
                                 // death-proximity sound; ResetDeathDistance puts it back to 1200.
-                                distanceToDeath.value = ScreenBounds.Bottom - s.Position.Y;
+                                distanceToDeath.value = Grodspelet.ScreenBounds.Bottom - s.Position.Y;
                                 MessagePasser.Send(new Message((int)Msgs.changeSoundEventParameters, distanceToDeath, this));
                             }
 

@@ -5,7 +5,6 @@ using MessageMachine;
 using Microsoft.Xna.Framework;
 using Grodspelet.Creatures;
 using EasyConfig;
-using BasicParts;
 
 namespace Grodspelet.Behaviours
 {

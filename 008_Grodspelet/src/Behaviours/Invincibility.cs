@@ -1,6 +1,5 @@
 using System;
 using Grodspelet.Creatures;
-using Grodspelet.Misc;
 using Microsoft.Xna.Framework;
 using MessageMachine;
 using Grodspelet.World;

@@ -127,9 +127,9 @@ namespace Grodspelet.Behaviours
                         // the victim.
                         s.Velocity = new Vector2(0, s.MaxVelocity);
                     }
-                    else if (s.Position.Y > ScreenBounds.Bottom + 100 || (GameState.bossMode && (s.Position.Y >= ScreenBounds.Bottom - ObjectManager.boss.floorLevel && target.Alive)))
+                    else if (s.Position.Y > Grodspelet.ScreenBounds.Bottom + 100 || (GameState.bossMode && (s.Position.Y >= Grodspelet.ScreenBounds.Bottom - ObjectManager.boss.floorLevel && target.Alive)))
                     {
-                        //Target outside bottom ScreenBounds the end pulldown happened, initiate deathtimer
+                        //Target outside bottom Grodspelet.ScreenBounds the end pulldown happened, initiate deathtimer
                         if (!allHopeIsLost)
                         {
                             // Runs only on the first frame past the line. allHopeIsLost keeps the
@@ -188,7 +188,7 @@ namespace Grodspelet.Behaviours
                         // 600 send 120, which shrinks toward 0 as the pair sinks.
                         if (target is Player)
                         {
-                            distanceToDeath.value = ScreenBounds.Bottom - s.Position.Y;
+                            distanceToDeath.value = Grodspelet.ScreenBounds.Bottom - s.Position.Y;
                             MessagePasser.Send(new Message((int)Msgs.UpdateSound, distanceToDeath, this));
                         }
                         // Both get the same velocity, and the target is snapped to the enemy's

@@ -28,7 +28,7 @@ namespace Grodspelet.Behaviours
         {
         }
 
-        public void Update(int elapsedTime, Grodspelet.Creatures.MovableSprite s)
+        public void Update(int elapsedTime, Creatures.MovableSprite s)
         {
             timer += elapsedTime;
             // Spawn interval scales with remaining health. With freq 3000 and half health the
@@ -50,7 +50,7 @@ namespace Grodspelet.Behaviours
                 case Msgs.collWithHealthBubble:
                     // The message carries the bubble's position, so extraInfo must be a Bubble for
                     // this message type or the cast throws.
-                    MessagePasser.Send(new Message((int)Msgs.healthBubbleHit, ((Grodspelet.Creatures.Bubble)msg.extraInfo).Position, this));
+                    MessagePasser.Send(new Message((int)Msgs.healthBubbleHit, ((Creatures.Bubble)msg.extraInfo).Position, this));
                     break;
             }
         }

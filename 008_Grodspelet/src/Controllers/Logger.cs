@@ -1,4 +1,3 @@
-using Grodspelet.Misc;
 using MessageMachine;
 using System;
 using System.Collections.Generic;

@@ -257,7 +257,7 @@ namespace Grodspelet.Creatures
 
 			// Wave starts below the bottom edge by 2.4 times the boss size, e.g. Size 100 puts it
 			// 240 pixels off screen.
-			float height = ScreenBounds.Height + Size * 0.6f * 4f;
+			float height = Grodspelet.ScreenBounds.Height + Size * 0.6f * 4f;
 
 			bossWave[0].Position = new Vector2(100, height);
 			bossWave[1].Position = new Vector2(320, height);
@@ -276,7 +276,7 @@ namespace Grodspelet.Creatures
 			// SpawnMoose can later revive.
 			for (int i = 0; i < 4; i++)
 			{
-				bossWave[i].death.StartDying(new Vector2(bossWave[i].Position.X, ScreenBounds.Height - floorLevel), Vector2.Zero);
+				bossWave[i].death.StartDying(new Vector2(bossWave[i].Position.X, Grodspelet.ScreenBounds.Height - floorLevel), Vector2.Zero);
 			}
 		}
 
@@ -455,14 +455,14 @@ namespace Grodspelet.Creatures
 
 						// The boss stops rising when it reaches the floor line minus its size at
 						// the largest scale step.
-						if (Position.Y <= ScreenBounds.Height - floorLevel - Size * scaleValues.Last())
+						if (Position.Y <= Grodspelet.ScreenBounds.Height - floorLevel - Size * scaleValues.Last())
 						{
 							isSpawningStuff = true;
 							originalPosition = Position;
 
 							for (int i = 0; i < 4; i++)
 							{
-								bossWave[i].Position.Y = ScreenBounds.Height - floorLevel;
+								bossWave[i].Position.Y = Grodspelet.ScreenBounds.Height - floorLevel;
 							}
 							MessagePasser.Send(new Message((int)Msgs.sendMooseWave));
 						}
@@ -672,7 +672,7 @@ namespace Grodspelet.Creatures
 		private void SpawnEnemy(ObjectArt art)
 		{
 			Enemy enemy = ObjectManager.spriteDict[art].sprite.CloneDeep() as Enemy;
-			enemy.Position = new Vector2(ObjectManager.PlayerPosition.X > ScreenBounds.Center.X ? -enemy.Size * 2f : ScreenBounds.Width + enemy.Size * 2f, -enemy.Size * 2);
+			enemy.Position = new Vector2(ObjectManager.PlayerPosition.X > Grodspelet.ScreenBounds.Center.X ? -enemy.Size * 2f : Grodspelet.ScreenBounds.Width + enemy.Size * 2f, -enemy.Size * 2);
 			enemy.Alive = true;
 			bossWave.Add(enemy);
 		}

@@ -11,9 +11,7 @@ using HelperMachine;
 using EasyConfig;
 using MessageMachine;
 
-using Grodspelet.Graphics;
 using Grodspelet.World;
-using Grodspelet.Audio;
 using Grodspelet.Hunts;
 
 namespace Grodspelet.Creatures

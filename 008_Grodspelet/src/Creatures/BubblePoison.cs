@@ -9,7 +9,6 @@ using HelperMachine;
 using MessageMachine;
 
 using Grodspelet.World;
-using Grodspelet.Graphics;
 
 namespace Grodspelet.Creatures
 {

@@ -73,7 +73,7 @@ namespace Grodspelet.Creatures
             float xPos;
 
             //If on left - spawn right otherwise on left
-            xPos = Position.X < ScreenBounds.Right / 2 ? ScreenBounds.Right + 100 : -100;
+            xPos = Position.X < Grodspelet.ScreenBounds.Right / 2 ? Grodspelet.ScreenBounds.Right + 100 : -100;
 
             //Throw her in an "mid-air" position (in teh sky)
             Position = new Vector2(xPos, 600);

@@ -533,7 +533,7 @@ namespace Grodspelet.Creatures
             // coordinates.
             if (CheckScreenBounds() && !GameState.BossIsDying)
             {
-                boost.SetForce(Vector2.Normalize(new Vector2(ScreenBounds.Width / 2, ScreenBounds.Width / 2) - Position) * e.Pushback * 3 + e.Velocity);
+                boost.SetForce(Vector2.Normalize(new Vector2(Grodspelet.ScreenBounds.Width / 2, Grodspelet.ScreenBounds.Width / 2) - Position) * e.Pushback * 3 + e.Velocity);
             }
             else
             {
@@ -676,7 +676,7 @@ namespace Grodspelet.Creatures
             lastVel = new Vector2(0, 1);
             Velocity = Vector2.Zero;
             modVelocity = Vector2.Zero;
-            Position = new Vector2((ScreenBounds.Width - Size) * .5f, 200);
+            Position = new Vector2((Grodspelet.ScreenBounds.Width - Size) * .5f, 200);
             SetAnimation(AnimationType.Idle, AnimationDir.Down);
             isGrabbed = false;
             Health = this.HealthMax;

@@ -6,11 +6,9 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Grodspelet.Creatures;
-using Grodspelet.Misc;
 using Grodspelet.Targeting;
 using Grodspelet.Behaviours;
 using MessageMachine;
-using BasicParts;
 
 namespace Grodspelet.Deaths
 {
@@ -54,7 +52,7 @@ namespace Grodspelet.Deaths
         {
             // During the boss fight a dying creature that reaches the boss floor stays there and
             // does not finish dying.
-            if (GameState.bossMode && s.Position.Y >= ScreenBounds.Height - ObjectManager.boss.floorLevel)
+            if (GameState.bossMode && s.Position.Y >= Grodspelet.ScreenBounds.Height - ObjectManager.boss.floorLevel)
             {
                 if (ObjectManager.boss.isSpawningStuff)
                     s.Velocity = Vector2.Zero;
@@ -83,7 +81,7 @@ namespace Grodspelet.Deaths
 
             // The 200 pixel margin lets the sprite leave the screen completely before
             // deathComplete is sent.
-            if (s.Position.Y > ScreenBounds.Height + 200)
+            if (s.Position.Y > Grodspelet.ScreenBounds.Height + 200)
                 MessagePasser.Send(new Message((int)Msgs.deathComplete, s, s));
         }
 

@@ -6,6 +6,7 @@ using HelperMachine;
 using Grodspelet.Creatures;
 using Grodspelet.Baubles;
 using Grodspelet;
+using Grodspelet.World;
 
 namespace Grodspelet.Deaths
 {

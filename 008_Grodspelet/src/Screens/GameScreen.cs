@@ -51,7 +51,7 @@ namespace Grodspelet.Screens
                 brightnessColorAdd = new Color((byte)(brightnessColorNeutral.R - 70), (byte)(brightnessColorNeutral.G - 70), (byte)(brightnessColorNeutral.B - 70), (byte)(brightnessColorNeutral.A - 70));
                 // This is the shortfall below neutral, used as the black overlay's alpha. For
                 // example, 40 gives alpha 30.
-                brightnessColorSub = new Color(0, 0, 0, (byte)(70 - brightnessColorNeutral.A));
+                brightnessColorSub = new Color(0, 0, 0, (int)(byte)(70 - brightnessColorNeutral.A));
             }
         }
         private Vector2 brightnessSliderStart = new Vector2(300, 500);
@@ -1034,7 +1034,7 @@ namespace Grodspelet.Screens
                 spriteBatch.Draw(pauseScreenImage, Grodspelet.ScreenBounds, Color.White);
             // The pause screen fades to black over exitTime while quitting. For example, 250 of
             // 500 ms gives an alpha of 127.
-            spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (byte)((float)exitTimer / (float)exitTime * 255f)));
+            spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (int)(byte)((float)exitTimer / (float)exitTime * 255f)));
 
             spriteBatch.End();
         }
@@ -1083,7 +1083,7 @@ namespace Grodspelet.Screens
 
                         spriteBatch.Draw(cogFlower, cogFlowerPos + new Vector2(0, Grodspelet.ScreenBounds.Y), new Color(3, 3, 3, 255));
                         // The black cover fades out over the first 1500 ms, revealing the splash.
-                        spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (byte)((1 - (float)startDelayTimer / (float)fadeInLogoScreenTime) * 255)));
+                        spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (int)(byte)((1 - (float)startDelayTimer / (float)fadeInLogoScreenTime) * 255)));
                     }
                     else
                     {
@@ -1098,10 +1098,10 @@ namespace Grodspelet.Screens
                             // The splash is hidden behind a black layer that fades in, while the
                             // logo fades in on top as the second cover fades out, from 1500 to
                             // 4000 ms.
-                            spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (byte)(((float)(startDelayTimer - fadeInLogoScreenTime) / (float)(fadeInGoodLuckTime - fadeInLogoScreenTime)) * 255)));
+                            spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (int)(byte)(((float)(startDelayTimer - fadeInLogoScreenTime) / (float)(fadeInGoodLuckTime - fadeInLogoScreenTime)) * 255)));
                             spriteBatch.Draw(cogFlower, cogFlowerPos + new Vector2(0, Grodspelet.ScreenBounds.Y), Color.White);
                             spriteBatch.Draw(goodLuck, goodLuckPos + new Vector2(0, Grodspelet.ScreenBounds.Y), Color.White);
-                            spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (byte)((1 - (float)(startDelayTimer - fadeInLogoScreenTime) / (float)(fadeInGoodLuckTime - fadeInLogoScreenTime)) * 255)));
+                            spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (int)(byte)((1 - (float)(startDelayTimer - fadeInLogoScreenTime) / (float)(fadeInGoodLuckTime - fadeInLogoScreenTime)) * 255)));
                         }
                         else
                         {
@@ -1121,13 +1121,13 @@ namespace Grodspelet.Screens
                                     spriteBatch.Draw(goodLuck, goodLuckPos + new Vector2(0, Grodspelet.ScreenBounds.Y), Color.White);
                                     // The logo fades to black from 6000 to 8000 ms. From 8000 to
                                     // 9000 ms the black lifts to reveal the title.
-                                    spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (byte)((float)(startDelayTimer - GoodLuckTime) / (float)(fadeOutLogoScreenTime - GoodLuckTime) * 255)));
+                                    spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (int)(byte)((float)(startDelayTimer - GoodLuckTime) / (float)(fadeOutLogoScreenTime - GoodLuckTime) * 255)));
                                 }
                                 else
                                 {
                                     if (startDelayTimer < fadeToTitleTime)
                                     {
-                                        spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (byte)((1 - ((float)(startDelayTimer - fadeOutLogoScreenTime) / (float)(fadeToTitleTime - fadeOutLogoScreenTime))) * 255)));
+                                        spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (int)(byte)((1 - ((float)(startDelayTimer - fadeOutLogoScreenTime) / (float)(fadeToTitleTime - fadeOutLogoScreenTime))) * 255)));
                                     }
                                 }
                             }
@@ -1146,11 +1146,11 @@ namespace Grodspelet.Screens
                 spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
 
                 if (gameState.endState == GameState.EndState.toBlack)
-                    spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (byte)((gameState.endingTimer / 2000f) * 255)));
+                    spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, new Color(0, 0, 0, (int)(byte)((gameState.endingTimer / 2000f) * 255)));
                 else if (gameState.endState == GameState.EndState.toSplash)
                 {
                     spriteBatch.Draw(ObjectManager.black, Grodspelet.ScreenBounds, Color.Black);
-                    spriteBatch.Draw(endingSplashScreen, Grodspelet.ScreenBounds, gameState.endingTimer >= 2000 ? Color.White : new Color(255, 255, 255, (byte)(gameState.endingTimer / 2000f * 255)));
+                    spriteBatch.Draw(endingSplashScreen, Grodspelet.ScreenBounds, gameState.endingTimer >= 2000 ? Color.White : new Color(255, 255, 255, (int)(byte)(gameState.endingTimer / 2000f * 255)));
                 }
                 else
                 {

@@ -10,7 +10,7 @@ namespace Grodspelet.Targeting
 	/// Targeting rule that keeps the desired position at least closestDistance below the given
 	/// point and never above topCoord.
 	/// </summary>
-	class TBelow : ITarget, ISubscriber, Grodspelet.World.IAttribute
+	class TBelow : ITarget, ISubscriber, World.IAttribute
 	{
 		int topCoord;
 		int closestDistance;
@@ -44,7 +44,7 @@ namespace Grodspelet.Targeting
 		{
 			if (desperate)
 			{
-				MessagePasser.Subscribe((int)Grodspelet.World.Msgs.moveSpawnLine, this);
+				MessagePasser.Subscribe((int)Msgs.moveSpawnLine, this);
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace Grodspelet.Targeting
 
 		public void Receive(Message msg)
 		{
-			if (msg.msgType == (int)Grodspelet.World.Msgs.moveSpawnLine)
+			if (msg.msgType == (int)Msgs.moveSpawnLine)
 			{
 				// Removes the lower bound for good, leaving only the closestDistance offset;
 				// clones made afterward keep this.
@@ -71,7 +71,7 @@ namespace Grodspelet.Targeting
 		#endregion
 		#region IAttribute Members
 
-		public Grodspelet.World.IAttribute CloneDeep()
+		public World.IAttribute CloneDeep()
 		{
 			return new TBelow(topCoord, closestDistance, desperate);
 		}

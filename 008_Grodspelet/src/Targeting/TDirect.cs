@@ -1,7 +1,6 @@
 using Grodspelet.World;
 using Grodspelet.Behaviours;
 using Grodspelet.Creatures;
-using Grodspelet.Misc;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;

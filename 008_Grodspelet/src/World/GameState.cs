@@ -59,7 +59,7 @@ namespace Grodspelet.World
         public float dimFactor;
         public float dimFactorMax;
         public int endingTimer;
-        public enum EndState { pause, toBlack, toSplash, done }
+        public enum EndState { none, pause, toBlack, toSplash, done }
         public EndState endState;
         #endregion
 
@@ -91,7 +91,7 @@ namespace Grodspelet.World
             
             soundProgression = new SoundMachine.VariableSetter("Progression", CamPosition.Y);
 
-            reviveLightPos = new Vector2(ScreenBounds.Width * 0.5f, ScreenBounds.Height + 100);
+            reviveLightPos = new Vector2(Grodspelet.ScreenBounds.Width * 0.5f, Grodspelet.ScreenBounds.Height + 100);
             reviveLightSpeed = 0.16f;
             reviveLightMax = 30f;
             reviveLightState = ReviveLightState.Neutral;
@@ -265,7 +265,7 @@ namespace Grodspelet.World
                     // [BubbleSpawnFreqMin, BubbleSpawnFreqMax).
                     nextBubbleTimer = rand.Next(BubbleSpawnFreqMin, BubbleSpawnFreqMax);
                     MessagePasser.Send(new Message((int)Msgs.spawnBubble,
-                        new Vector2(rand.Next(0, ScreenBounds.Right), ScreenBounds.Bottom),
+                        new Vector2(rand.Next(0, Grodspelet.ScreenBounds.Right), Grodspelet.ScreenBounds.Bottom),
                         this));
                 }
             }

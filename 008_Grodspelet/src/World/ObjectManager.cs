@@ -11,7 +11,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
 using Microsoft.Xna.Framework.Input;
-using BasicParts;
 using MessageMachine;
 using HelperMachine;
 using Grodspelet.Screens;

@@ -1,0 +1,11 @@
+using MessageMachine;
+using Grodspelet.Creatures;
+using Grodspelet.World;
+
+namespace Grodspelet.Hunts
+{
+    interface IHunt : IAttribute, ISubscriber
+    {
+        void Update(int elapsedTime, Enemy s);
+    }
+}
