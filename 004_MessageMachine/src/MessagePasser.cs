@@ -23,9 +23,10 @@ namespace MessageMachine
             // type, even when explicit receivers are listed.
             if (subscribers.ContainsKey(msg.msgType))
             {
-                // A null receivers list means broadcast to all subscribers; otherwise only the
+                // A null receivers list means broadcast to all subscribers, walked by index so a
+                // receiver that subscribes during the walk is reached too; otherwise only the
                 // listed receivers get it, subscribed to this type or not.
-                if (msg.receivers == null) { subscribers[msg.msgType].ForEach(s => s.Receive(msg)); }
+                if (msg.receivers == null) { var list = subscribers[msg.msgType]; for (int i = 0; i < list.Count; i++) { list[i].Receive(msg); } }
                 else { foreach (var s in msg.receivers) { s.Receive(msg); } }
             }
 

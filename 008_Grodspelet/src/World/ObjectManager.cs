@@ -193,7 +193,8 @@ namespace Grodspelet.World
 
             Bubbles.ForEach(s => s.Update(elapsedTime));
 
-            currentWave.enemies.ForEach(s => s.Update(elapsedTime));
+            for (int i = 0; i < currentWave.enemies.Count; i++)
+                currentWave.enemies[i].Update(elapsedTime);
             player.Update(elapsedTime);
 
             // Read after player.Update so other objects see this frame's position.
