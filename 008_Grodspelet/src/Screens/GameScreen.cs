@@ -230,7 +230,7 @@ namespace Grodspelet.Screens
             // already filled parallaxManager.
             levelReader.ReadBackgrounds(backgroundsPath, out parallaxManager.Background, out parallaxManager.Foreground);
 
-            objectManager = new ObjectManager(propsPath, enemyPath, parallaxManager);
+            objectManager = new ObjectManager(enemyPath, propsPath, parallaxManager);
 
             // SetupShaders writes blur values into gameState, so it has to come after gameState is
             // created.
