@@ -218,7 +218,7 @@ namespace Grodspelet.Screens
             gameState = new GameState(
                 new Vector2(0, Values.SettingGroups["Values"].Settings["fCamSpeed"].GetValueAsFloat()),
                 Values.SettingGroups["Values"].Settings["iBubbleSpawnFreqMin"].GetValueAsInt(),
-                Values.SettingGroups["Values"].Settings["iBubbleSpawnFreqMin"].GetValueAsInt(),
+                Values.SettingGroups["Values"].Settings["iBubbleSpawnFreqMax"].GetValueAsInt(),
                 Values.SettingGroups["Values"].Settings["fPlayerParallaxInfluence"].GetValueAsFloat(),
                 Values.SettingGroups["Values"].Settings["iRestartFadeTime"].GetValueAsInt(),
                 shaders);
