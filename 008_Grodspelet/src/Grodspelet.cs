@@ -60,7 +60,7 @@ namespace Grodspelet
 		{
 			content = Content;
 			content.RootDirectory = "Content";
-			config = new ConfigFile(content.RootDirectory + "\\Config.cfg");
+			config = new ConfigFile(content.RootDirectory + "/Config.cfg");
 
 			graphics.PreferredBackBufferWidth = gameW;
 			// The height stays 720 in windowed mode. fullscreenH is recomputed below from the
@@ -86,7 +86,7 @@ namespace Grodspelet
 			graphics.SynchronizeWithVerticalRetrace = config.SettingGroups["Video"].Settings["bVSync"].GetValueAsBool();
 			graphics.ApplyChanges();
 
-			audioControl = new AudioControl("GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinSettings"].GetValueAsString(), "GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinWaveFile"].GetValueAsString(), "GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinSoundFile"].GetValueAsString(), new LevelReader().ReadSounds(content.RootDirectory + "\\" + config.SettingGroups["Audio"].Settings["sSounds"].GetValueAsString()), config.SettingGroups["Audio"].Settings["fVolume"].GetValueAsFloat());
+			audioControl = new AudioControl("GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinSettings"].GetValueAsString(), "GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinWaveFile"].GetValueAsString(), "GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinSoundFile"].GetValueAsString(), new LevelReader().ReadSounds(content.RootDirectory + "/" + config.SettingGroups["Audio"].Settings["sSounds"].GetValueAsString()), config.SettingGroups["Audio"].Settings["fVolume"].GetValueAsFloat());
 
 			input = new InputWin((int)KeyActions.left, (int)KeyActions.right, (int)KeyActions.jump);
 			inputPad = new Input360((int)KeyActions.up, (int)KeyActions.down, (int)KeyActions.slide, (int)KeyActions.collectFuel, (int)KeyActions.collectAir);

@@ -199,7 +199,7 @@ namespace Grodspelet.Screens
         {
             // The difficulty's init path sits between the content root and each file name, and
             // ".txt" is appended to each.
-            string prefix = Grodspelet.content.RootDirectory + "\\" + Grodspelet.config.SettingGroups["Difficulties"].Settings["sInitPath"].GetValueAsString();
+            string prefix = Grodspelet.content.RootDirectory + "/" + Grodspelet.config.SettingGroups["Difficulties"].Settings["sInitPath"].GetValueAsString();
             for (int i = 0; i < paths.Length; i++)
             {
                 paths[i] = prefix + paths[i] + ".txt";
