@@ -113,6 +113,7 @@ namespace Grodspelet.Creatures
             maxVelocityReal = MaxVelocity;
 
             healthSoundVar = new VariableSetter("Damage", 1f);
+            msgHealthSound = new Message((int)SoundMsgs.remapSound, healthSoundVar, this);
 
             #region Keyboard
             InputWin.AddKey(Microsoft.Xna.Framework.Input.Keys.Left, (int)Msgs.keyLeft, this);
@@ -182,8 +183,6 @@ namespace Grodspelet.Creatures
             // The ratio lies between 0 and 1, so with HealthMax 0 it would divide by zero.
             healthSoundVar.value = (float)Health / (float)HealthMax;
             MessagePasser.Send(new Message((int)MessageMachine.SystemMessages.setPlaybackVariable, healthSoundVar, this));
-            // msgHealthSound is never assigned in this class, so what is sent here depends on how
-            // it gets set elsewhere.
             MessagePasser.Send(msgHealthSound);
 
             foreach (Rumble r in rumbles)
