@@ -528,11 +528,10 @@ namespace Grodspelet.Creatures
 
             }
             // Near the screen edge the player is pushed toward the centre at three times the
-            // pushback instead of straight away from the enemy. The target uses Width for both
-            // coordinates.
+            // pushback instead of straight away from the enemy.
             if (CheckScreenBounds() && !GameState.BossIsDying)
             {
-                boost.SetForce(Vector2.Normalize(new Vector2(Grodspelet.ScreenBounds.Width / 2, Grodspelet.ScreenBounds.Width / 2) - Position) * e.Pushback * 3 + e.Velocity);
+                boost.SetForce(Vector2.Normalize(new Vector2(Grodspelet.ScreenBounds.Width / 2, Grodspelet.ScreenBounds.Height / 2) - Position) * e.Pushback * 3 + e.Velocity);
             }
             else
             {
