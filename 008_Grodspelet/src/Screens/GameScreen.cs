@@ -1309,11 +1309,11 @@ namespace Grodspelet.Screens
                     break;
 
                 case Msgs.keyUp:
-                    // On the title, Up selects resume. Only a change of selection sends the combo
-                    // move.
+                    // On the title, Up selects resume when a save exists. Only a change of selection
+                    // sends the combo move.
                     if (!settingBrightness && state == State.title && !isStarting)
                     {
-                        if (!loadGame)
+                        if (!loadGame && objectManager.loadGameExists)
                         {
                             MessagePasser.Send(new Message((int)Msgs.PlayerComboMove, null, ObjectManager.player));
                             playerHasBoosted = true;
@@ -1342,7 +1342,7 @@ namespace Grodspelet.Screens
                             MessagePasser.Send(new Message((int)Msgs.PlayerComboMove, null, ObjectManager.player));
                             loadGame = false;
                         }
-                        else if (!loadGame && (float)msg.extraInfo > 0.3f)
+                        else if (!loadGame && objectManager.loadGameExists && (float)msg.extraInfo > 0.3f)
                         {
                             MessagePasser.Send(new Message((int)Msgs.PlayerComboMove, null, ObjectManager.player));
                             loadGame = true;
