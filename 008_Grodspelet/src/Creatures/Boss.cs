@@ -679,8 +679,10 @@ namespace Grodspelet.Creatures
 
 		private void SpawnMoose()
 		{
-			// The start index counts only moose but walks the whole wave; the loop never ends if
-			// no dead, still, unqueued moose exists.
+			// With no dead, still, unqueued moose in the wave, none is revived. The start index
+			// counts only moose but walks the whole wave.
+			if (!bossWave.Any(e => !e.Alive && !resurrectees.Contains(e) && e.Velocity.Length() == 0 && e.Art == ObjectArt.moose))
+				return;
 			int current = HelperMachine.Random.Rand.Next(bossWave.Count(e => e.Art == ObjectArt.moose));
 			int next;
 
