@@ -269,13 +269,12 @@ namespace Grodspelet.World
         }
 
         /// <summary>
-        /// Parses the text after the dot as tenths, so "0.3" gives 0.3 but "0.25" gives 0 + 25 *
-        /// 0.1 = 2.5. The sign is only on the whole part: "-0.3" gives -0 + 0.3 = 0.3.
+        /// Parses the number as written, with '.' as the decimal point whatever the machine's
+        /// culture: "-0.3" gives -0.3 and "0.25" gives 0.25.
         /// </summary>
         private float FixFloat(string s)
         {
-            string[] tempSplit = s.Split(new char[] { '.' });
-            return tempSplit.Length == 2 ? float.Parse(tempSplit[0].Trim()) + float.Parse(tempSplit[1].Trim()) * 0.1f : float.Parse(tempSplit[0].Trim());
+            return float.Parse(s.Trim(), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
