@@ -453,10 +453,7 @@ namespace Grodspelet.World
             // passed in before calling.
             if (waves[waveIndex].boss)
             {
-                MessagePasser.Unsubscribe((int)Msgs.bossDead, this);
-                // A boss wave drops the cloned list and uses the boss's own enemy list. Stopping
-                // the bossDead subscription here means a message of that type no longer reaches
-                // this object.
+                // A boss wave drops the cloned list and uses the boss's own enemy list.
                 currentWave.enemies = boss.bossWave;
             }
             else
