@@ -163,7 +163,7 @@ namespace Grodspelet.Creatures
             AnimationSequences.Add(AnimationType.Breathe, AnimationType.Surface);
             #endregion
 
-            rumbles = new List<Rumble>();
+            rumbles = new List<Rumble>() { new Rumble(PlayerIndex.One) };
         }
 
         public override void Update(int elapsedTime)
