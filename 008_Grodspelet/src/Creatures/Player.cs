@@ -144,6 +144,7 @@ namespace Grodspelet.Creatures
             #endregion
 
             MessagePasser.Subscribe((int)Msgs.bossDead, this);
+            MessagePasser.Subscribe((int)Msgs.boosted, this);
 
             MessagePasser.Subscribe((int)Msgs.tutorialPostTutorial, this);
             MessagePasser.Subscribe((int)Msgs.tutorialNearEnd, this);
