@@ -133,7 +133,7 @@ namespace ParallaxMachine{
         /// <returns>if successful</returns>
         public bool AddBackground(Image background, Layer layer, int yIndex)
         {
-            layer.backgrounds[layer.backgrounds.GetLength(0), yIndex] = background;
+            layer.backgrounds[layer.backgrounds.GetLength(0) - 1, yIndex] = background;
             return true;
         }
 
@@ -152,7 +152,7 @@ namespace ParallaxMachine{
             if (layer == null)
                 return false;
 
-            layer.backgrounds[layer.backgrounds.GetLength(0), yIndex] = background;
+            layer.backgrounds[layer.backgrounds.GetLength(0) - 1, yIndex] = background;
             return true;
         }
 
@@ -165,7 +165,7 @@ namespace ParallaxMachine{
         /// <returns>if successful</returns>
         public bool AddForeground(Image foreground, Layer layer, int yIndex)
         {
-            layer.backgrounds[layer.backgrounds.GetLength(0), yIndex] = foreground;
+            layer.backgrounds[layer.backgrounds.GetLength(0) - 1, yIndex] = foreground;
             return true;
         }
 
@@ -184,7 +184,7 @@ namespace ParallaxMachine{
             if (layer == null)
                 return false;
 
-            layer.backgrounds[layer.backgrounds.GetLength(0), yIndex] = foreground;
+            layer.backgrounds[layer.backgrounds.GetLength(0) - 1, yIndex] = foreground;
             return true;
         }
 
