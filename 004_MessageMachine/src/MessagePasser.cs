@@ -51,6 +51,19 @@ namespace MessageMachine
         }
 
         /// <summary>
+        /// Subscribes a generic listener to a message type, for Send&lt;T&gt;
+        /// </summary>
+        /// <param name="msgType">Message type</param>
+        /// <param name="self">The subscribing listener</param>
+        public static bool Subscribe(int msgType, IGenSubscriber self)
+        {
+            if (!subs.ContainsKey(msgType)) { subs.Add(msgType, new List<IGenSubscriber>()); }
+            if (subs[msgType].Contains(self)) { return false; }
+            subs[msgType].Add(self);
+            return true;
+        }
+
+        /// <summary>
         /// Subscribes an object to a list of different message types
         /// </summary>
         /// <param name="msgTypes">Message types</param>
