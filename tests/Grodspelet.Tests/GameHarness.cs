@@ -20,12 +20,17 @@ namespace Grodspelet.Tests
     /// content it loads, then drives the top screen with fixed 16 ms steps and sends key messages
     /// the way InputWin does.
     /// </summary>
-    sealed class GameHarness : IDisposable
+    sealed class GameHarness
     {
         public static readonly string SaveHome = Path.Combine(Path.GetTempPath(), "grodspelet-tests-home");
         public static readonly string SaveFile = Path.Combine(SaveHome, "Documents", "My Games", "Example Studio", "They Breathe", "theybreathe.sav");
 
-        public Grodspelet Game { get; private set; }
+        /// <summary>
+        /// One game window for the whole run: each test starts it again, as Run does, through its
+        /// Initialize. A window and OpenGL context per test crash Mesa now and then.
+        /// </summary>
+        static Grodspelet game;
+        public Grodspelet Game { get { return game; } }
         public GameScreen Screen { get { return (GameScreen)Screens.Peek(); } }
         Stack<IScreen> Screens { get { return (Stack<IScreen>)typeof(Grodspelet).GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game); } }
 
@@ -43,8 +48,13 @@ namespace Grodspelet.Tests
                 Environment.SetEnvironmentVariable("HOME", SaveHome);
                 if (!keepSave && File.Exists(SaveFile))
                     File.Delete(SaveFile);
-                Game = new Grodspelet();
-                Game.RunOneFrame();
+                if (game == null)
+                {
+                    game = new Grodspelet();
+                    game.RunOneFrame();
+                }
+                else
+                    typeof(Grodspelet).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
             });
         }
 
@@ -167,13 +177,6 @@ namespace Grodspelet.Tests
                 brightness = (float)pixels.Average(c => c.R + c.G + c.B);
             });
             return brightness;
-        }
-
-        public void Dispose()
-        {
-            // The game is left open: MonoGame keeps one sound controller per process, and
-            // disposing a game closes it for the games after it.
-            RunOnGameThread(() => Game.Exit());
         }
     }
 

@@ -55,46 +55,42 @@ namespace Grodspelet.Tests
         [Fact]
         public void AMessageMappedInTheSoundsFilePlaysItsCue()
         {
-            using (var h = new GameHarness())
+            var h = new GameHarness();
+            AudioControl sound = null;
+            h.Run(() => sound = ShippedSound());
+            Thread.Sleep(2500);
+            long start = WavLength;
+            Thread.Sleep(300);
+            Assert.False(SoundSince(start));
+            start = WavLength;
+            h.Run(() =>
             {
-                AudioControl sound = null;
-                h.Run(() => sound = ShippedSound());
-                Thread.Sleep(2500);
-                long start = WavLength;
-                Thread.Sleep(300);
-                Assert.False(SoundSince(start));
-                start = WavLength;
-                h.Run(() =>
-                {
-                    MessagePasser.Send(new Message((int)Msgs.startGame));
-                    sound.Update();
-                });
-                Thread.Sleep(300);
-                Assert.True(SoundSince(start));
-            }
+                MessagePasser.Send(new Message((int)Msgs.startGame));
+                sound.Update();
+            });
+            Thread.Sleep(300);
+            Assert.True(SoundSince(start));
         }
 
         [Fact]
         public void PausingSilencesWhatPlaysAndResumingPlaysItOn()
         {
-            using (var h = new GameHarness())
-            {
-                AudioControl sound = null;
-                h.Run(() => sound = ShippedSound());
-                Thread.Sleep(2500);
-                h.Run(() => MessagePasser.Send(new Message((int)Msgs.PlaySong, "Background", null)));
-                Thread.Sleep(300);
-                h.Run(() => MessagePasser.Send(new Message((int)Msgs.pauseMusic)));
-                Thread.Sleep(300);
-                long start = WavLength;
-                Thread.Sleep(300);
-                Assert.False(SoundSince(start));
-                h.Run(() => MessagePasser.Send(new Message((int)Msgs.continueMusic)));
-                Thread.Sleep(100);
-                start = WavLength;
-                Thread.Sleep(300);
-                Assert.True(SoundSince(start));
-            }
+            var h = new GameHarness();
+            AudioControl sound = null;
+            h.Run(() => sound = ShippedSound());
+            Thread.Sleep(2500);
+            h.Run(() => MessagePasser.Send(new Message((int)Msgs.PlaySong, "Background", null)));
+            Thread.Sleep(300);
+            h.Run(() => MessagePasser.Send(new Message((int)Msgs.pauseMusic)));
+            Thread.Sleep(300);
+            long start = WavLength;
+            Thread.Sleep(300);
+            Assert.False(SoundSince(start));
+            h.Run(() => MessagePasser.Send(new Message((int)Msgs.continueMusic)));
+            Thread.Sleep(100);
+            start = WavLength;
+            Thread.Sleep(300);
+            Assert.True(SoundSince(start));
         }
     }
 }
