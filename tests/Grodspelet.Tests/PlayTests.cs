@@ -48,6 +48,16 @@ namespace Grodspelet.Tests
         }
 
         [Fact]
+        public void CueWavesPlayTheirSoundsAsTheCameraPassesThem()
+        {
+            var h = new GameHarness();
+            h.Dive();
+            var cues = new Recorder(Msgs.clipWave);
+            h.StepUntil(() => GameState.CamPosition.Y >= 1000, 30000);
+            Assert.Equal(new[] { "Drips", "Whale", "Deep" }, cues.Got.Select(m => m.extraInfo));
+        }
+
+        [Fact]
         public void SpaceInPlayBoostsThePlayer()
         {
             var h = new GameHarness();
