@@ -129,7 +129,7 @@ namespace Grodspelet.Behaviours
                     }
                     else if (s.Position.Y > Grodspelet.ScreenBounds.Bottom + 100 || (GameState.bossMode && (s.Position.Y >= Grodspelet.ScreenBounds.Bottom - ObjectManager.boss.floorLevel && target.Alive)))
                     {
-                        //Target outside bottom Grodspelet.ScreenBounds the end pulldown happened, initiate deathtimer
+                        //Target outside bottom ScreenBounds the end pulldown happened, initiate deathtimer
                         if (!allHopeIsLost)
                         {
                             // Runs only on the first frame past the line. allHopeIsLost keeps the
