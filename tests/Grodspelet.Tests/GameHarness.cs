@@ -16,9 +16,9 @@ using Grodspelet.World;
 namespace Grodspelet.Tests
 {
     /// <summary>
-    /// Starts the program's own Game class for one test: a window under Xvfb, the config, data and
-    /// content it loads, then drives the top screen with fixed 16 ms steps and sends key messages
-    /// the way InputWin does.
+    /// Starts the program's own Game class for a test, with the config, data and content it loads
+    /// in a window under Xvfb, then drives the top screen with fixed 16 ms steps and sends key
+    /// messages the way InputWin does.
     /// </summary>
     sealed class GameHarness
     {
