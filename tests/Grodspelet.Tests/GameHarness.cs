@@ -154,6 +154,15 @@ namespace Grodspelet.Tests
         }
 
         /// <summary>
+        /// Dives and plays until the first wave of enemies has stopped the camera.
+        /// </summary>
+        public void ReachFirstWave()
+        {
+            Dive();
+            StepUntil(() => ObjectManager.currentWave.enemies.Count > 0, 60000);
+        }
+
+        /// <summary>
         /// Plays and clears the waves until the boss has risen into place.
         /// </summary>
         public void ReachBoss()

@@ -82,8 +82,7 @@ namespace Grodspelet.Tests
         public void AWaveStopsTheCameraUntilItsLastEnemyIsGone()
         {
             var h = new GameHarness();
-            h.Dive();
-            h.StepUntil(() => ObjectManager.currentWave.enemies.Count > 0, 60000);
+            h.ReachFirstWave();
             float stopped = GameState.CamPosition.Y;
             h.Step(1500);
             Assert.Equal(stopped, GameState.CamPosition.Y);
@@ -96,8 +95,7 @@ namespace Grodspelet.Tests
         public void HealthBubblesHurtAMooseUntilItDies()
         {
             var h = new GameHarness();
-            h.Dive();
-            h.StepUntil(() => ObjectManager.currentWave.enemies.Count > 0, 60000);
+            h.ReachFirstWave();
             var moose = ObjectManager.currentWave.enemies.Single();
             moose.Position = new Vector2(300, 400);
             h.Send(Msgs.spawnHealthBubble, moose.Position);
@@ -179,8 +177,7 @@ namespace Grodspelet.Tests
         public void RestartInThePauseFadesAndRebuildsTheWave()
         {
             var h = new GameHarness();
-            h.Dive();
-            h.StepUntil(() => ObjectManager.currentWave.enemies.Count > 0, 60000);
+            h.ReachFirstWave();
             var first = ObjectManager.currentWave.enemies.Single();
             var player = ObjectManager.player;
             player.Health = 1000;
@@ -196,8 +193,7 @@ namespace Grodspelet.Tests
         public void AMooseDrowningThePlayerRestartsTheWave()
         {
             var h = new GameHarness();
-            h.Dive();
-            h.StepUntil(() => ObjectManager.currentWave.enemies.Count > 0, 60000);
+            h.ReachFirstWave();
             var player = ObjectManager.player;
             // The boss's message that stops the health bubbles: none comes to free the player.
             h.Run(() => MessagePasser.Send(new Message((int)Msgs.reachedBottom)));
