@@ -108,7 +108,7 @@ namespace Grodspelet.Baubles
             }
             
             // The jelly shift runs even while the frog is hidden, and the offset snaps back to
-            // zero when the time runs out.
+            // zero and the move stops when the time runs out.
             if (moveTimer != 0)
             {
                 distanceMoved += moveVel * elapsedTime;
@@ -116,7 +116,7 @@ namespace Grodspelet.Baubles
                 if (moveTimer <= 0)
                 {
                     moveTimer = 0;
-                    distanceMoved = Vector2.Zero;
+                    distanceMoved = moveVel = Vector2.Zero;
                 }
             }
         }
