@@ -157,5 +157,15 @@ namespace Grodspelet.Baubles
         }
 
         #endregion
+
+        #region IAttribute Members
+
+        public override IAttribute CloneDeep()
+        {
+            // The DictEntry constructor clones the sprite, so the copy animates on its own.
+            return new BBossFrog(new DictEntry(sprite, texture), dislocation) { maxDislocation = maxDislocation };
+        }
+
+        #endregion
     }
 }
