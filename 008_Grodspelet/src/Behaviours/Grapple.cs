@@ -182,10 +182,6 @@ namespace Grodspelet.Behaviours
                                     }
                                     target.SetNextAnimType(AnimationType.ConversionFinished);
                                 }
-                                else
-                                {
-                                    MessagePasser.Send(new Message((int)Msgs.converted, s, this));
-                                }
                             }
                             else
                             {
