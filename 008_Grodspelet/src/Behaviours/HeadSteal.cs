@@ -125,7 +125,7 @@ namespace Grodspelet.Behaviours
                         MessagePasser.Send(new Message((int)Msgs.EnemyKilled, other, this));
 
                         // Bounce em!!!
-                        me1.modVelocity = bounceOffVel * Vector2.Normalize(me2.Position - me1.Position);
+                        me1.modVelocity = bounceOffVel * Vector2.Normalize(me1.Position - me2.Position);
                         // me1 gets a push of length bounceOffVel away from me2, while me2 is left
                         // at rest.
                         me2.Velocity = Vector2.Zero;
@@ -180,7 +180,7 @@ namespace Grodspelet.Behaviours
 
                     // Define the distance from the sender to the other sprite.
                     Vector2 distance = ((Enemy)msg.sender).Position + 
-                       Vector2.Normalize(Vector2.Transform(((Enemy)msg.sender).Velocity, Quaternion.CreateFromYawPitchRoll(0.0f, 0.0f, 90f))) * 40 - other.Position;
+                       Vector2.Normalize(Vector2.Transform(((Enemy)msg.sender).Velocity, Quaternion.CreateFromYawPitchRoll(0.0f, 0.0f, MathHelper.PiOver2))) * 40 - other.Position;
 
                     // Set the translation velocity
                     MessagePasser.Send(new Message((int)Msgs.HeadStealTranslation, new BasicParts.Tuple<Vector2, int>((distance / stopTime), stopTime), this, other));
@@ -203,9 +203,8 @@ namespace Grodspelet.Behaviours
 
                     //this has to be a MOOSE, otherwise a PMOOSE or something could be head-stolen as well. Same goes with jelly above.
                     Enemy senderEnemy = (Enemy)msg.sender;
-                    // A jelly sender is rejected here, so only the moose side of a pair starts
-                    // this branch.
-                    if (senderEnemy.Art == ObjectArt.jelly)
+                    // A pMoose sender is rejected here, as the jelly branch rejects a pJelly.
+                    if (senderEnemy.Art == ObjectArt.pMoose)
                         return;
 
                     //if "this" already is grabbed by another enemy, one can not grab THAT enemy.
