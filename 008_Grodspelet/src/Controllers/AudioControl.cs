@@ -16,7 +16,8 @@ namespace Grodspelet.Controllers
         private Dictionary<Msgs, Dictionary<ObjectArt, string>> sounds;
 
         /// <summary>
-        /// Subscribes with premium priority to every message that has a sound in soundDict.
+        /// Subscribes with premium priority to every message that has a sound in soundDict, and to
+        /// the volume message, and sets the global volume.
         /// </summary>
         public AudioControl(string settingsFile, string waveBankFile, string soundBankFile, Dictionary<Msgs, Dictionary<ObjectArt, string>> soundDict, float volume)
         {
@@ -31,6 +32,7 @@ namespace Grodspelet.Controllers
             (int)Msgs.directSoundAlteration,
             (int)Msgs.changeSoundEventParameters
             );
+            soundControl.SetGlobalVolume(volume);
             queuedSounds = new Queue<string>();
 
             sounds = soundDict;
@@ -39,6 +41,7 @@ namespace Grodspelet.Controllers
             {
                 MessagePasser.SubscribePremium((int)msg, this);
             }
+            MessagePasser.Subscribe((int)Msgs.setVolumeLevel, this);
         }
 
         private void AddSound(string soundName, Msgs msg, ObjectArt art)
@@ -67,10 +70,6 @@ namespace Grodspelet.Controllers
         }
         public void Receive(Message msg)
         {
-            // Subscribes again on every message received; the volume message is not in the
-            // constructor subscriptions.
-            MessagePasser.Subscribe((int)Msgs.setVolumeLevel, this);
-
             if (msg.msgType == (int)Msgs.setVolumeLevel)
             {
                 soundControl.SetGlobalVolume((float)msg.extraInfo);
