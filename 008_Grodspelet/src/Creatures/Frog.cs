@@ -41,7 +41,7 @@ namespace Grodspelet.Creatures
             Color deathTint, Behaviours.Poisoned poisoned, int damage, int pushback, IDeath death,
         IHunt hunt, ITarget target, List<Behaviours.IBehaviour> behaviours, List<IBauble> baubles, bool alive, Vector2 velocity,
         Dictionary<AnimationType, Dictionary<AnimationDir, Animation>> animations, Dictionary<AnimationType, AnimationType> animSequences, float knockback, int knockTime, int startHealth) :
-            base(art, position, size, tint, scale, depth, luminous, glowSize, health, maxVelocity, accVelocity, decVelocity, deathTint, poisoned, 0, 0, 0.3f, death, hunt, target, behaviours,
+            base(art, position, size, tint, scale, depth, luminous, glowSize, health, maxVelocity, accVelocity, decVelocity, deathTint, poisoned, damage, pushback, 0.3f, death, hunt, target, behaviours,
             baubles, alive, velocity, animations, animSequences)
         {
             // These fields are set before Init because Init resets Health from startHealth.
