@@ -448,11 +448,13 @@ namespace Grodspelet.Creatures
         #endregion
         public override IAttribute CloneDeep()
         {
-            // The clone shares the poisoned instance and the behaviour and bauble lists with this
-            // sprite. It also passes null animation sequences and starts at full health.
+            // The clone gets its own copies of the behaviours and baubles, its Poisoned among them.
+            // It passes null animation sequences and starts at full health.
+            Poisoned clonePoisoned = (Poisoned)poisoned.CloneDeep();
             MovableSprite clone = new MovableSprite(Art, Position, Size, Tint, Scale, Depth, Luminous, GlowSize,
-                                            HealthMax, MaxVelocity, AccVelocity, DecVelocity, DeathTint, poisoned,
-                                            behaviours, baubles, Alive, Velocity, this.CloneAnimations(), null);
+                                            HealthMax, MaxVelocity, AccVelocity, DecVelocity, DeathTint, clonePoisoned,
+                                            behaviours.ConvertAll(b => b == poisoned ? clonePoisoned : (IBehaviour)b.CloneDeep()),
+                                            baubles.ConvertAll(b => (IBauble)b.CloneDeep()), Alive, Velocity, this.CloneAnimations(), null);
             return clone;
         }
     }
