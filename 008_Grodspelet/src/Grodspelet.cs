@@ -163,6 +163,8 @@ namespace Grodspelet
 		{
 			if (msg.msgType == (int)MessageTypes.Exit)
 				this.Exit();
+			if (msg.msgType == (int)MessageTypes.PopScreen)
+				PopScreen();
 			// For this message extraInfo must hold a bool, or the cast throws.
 			if (msg.msgType == (int)KeyActions.Fullscreen && (bool)msg.extraInfo)
 			{
