@@ -72,11 +72,10 @@ namespace Grodspelet.Behaviours
                 timer += elapsedTime;
 
                 // The interval scales with health fraction but never drops below freqMin; e.g.
-                // freq 2000, health 50 of 100 gives 1000 ms, floored at freqMin. Normalize of a
-                // zero velocity yields NaN components, so a still owner spawns the bubble at an
-                // invalid position.
+                // freq 2000, health 50 of 100 gives 1000 ms, floored at freqMin. A still owner,
+                // whose velocity has no direction, breathes the bubble out where it is.
                 if (timer >= freqMin && timer >= freq * ((float)s.Health / s.HealthMax))
-                    BreatheBubble(s.Position + Vector2.Normalize(s.Velocity) * 40, s.Health);
+                    BreatheBubble(s.Velocity == Vector2.Zero ? s.Position : s.Position + Vector2.Normalize(s.Velocity) * 40, s.Health);
                 if (s.Scale > originalScale)
                 {
                     // Health is gained for every millisecond the owner stays above original scale,
