@@ -110,7 +110,7 @@ namespace Grodspelet.Behaviours
                     // later absorbed into health in Update.
                     if(((MovableSprite)msg.sender).Art == ObjectArt.frog || ((MovableSprite)msg.sender).Art == ObjectArt.lowFrog)
                     {
-                        healthIncrease = ((Creatures.Bubble)msg.extraInfo).HealAmount;
+                        healthIncrease += ((Creatures.Bubble)msg.extraInfo).HealAmount;
                     }
                     else
                     {
