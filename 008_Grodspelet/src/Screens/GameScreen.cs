@@ -1378,9 +1378,16 @@ namespace Grodspelet.Screens
 
         public void Dispose()
         {
-            // Disposing clears the object manager's contents. The render targets are not released
-            // here.
+            // Disposing clears the object manager's contents, ends the screen's subscriptions and
+            // releases its render targets.
             objectManager.ClearAll();
+            MessagePasser.Unsubscribe(new int[] { (int)Msgs.restartWave, (int)Msgs.bossDead, (int)Msgs.revive, (int)Msgs.keyUp, (int)Msgs.keyDown, (int)Msgs.leftStickY,
+                (int)Msgs.keyLeft, (int)Msgs.keyRight, (int)Msgs.keySpace, (int)Msgs.keyRestart, (int)Msgs.keyEscape, (int)Msgs.keyQ, 93, 95 }, this);
+            screenTarget.Dispose();
+            brightnessTarget.Dispose();
+            finalTarget.Dispose();
+            lightTarget.Dispose();
+            surfaceTarget.Dispose();
         }
     }
 }
