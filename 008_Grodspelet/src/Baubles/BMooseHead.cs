@@ -44,7 +44,7 @@ namespace Grodspelet.Baubles
         
         public BMooseHead(DictEntry dictEntry, Vector2 dislocation, float angleMax, float angleVel, float velDisFactor, 
             Color deathTint, bool turn90degrees)
-            : this(dictEntry.sprite, dictEntry.texture, dislocation, angleMax, angleVel, velDisFactor, deathTint, turn90degrees)
+            : this(dictEntry.sprite.CloneDeep() as Sprite, dictEntry.texture, dislocation, angleMax, angleVel, velDisFactor, deathTint, turn90degrees)
         {
 
         }
