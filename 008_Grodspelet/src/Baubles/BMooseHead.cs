@@ -171,7 +171,7 @@ namespace Grodspelet.Baubles
             spriteBatch.Draw(sprite.GetAnimationTexture(),
                                 s.Position + Vector2.Transform(new Vector2(s.Mirror == SpriteEffects.None ? dislocation.Y : -dislocation.Y, -dislocation.X),
                                 Quaternion.CreateFromYawPitchRoll(0, 0, s.Angle))
-                                + s.Velocity * 0.8f + distanceMoved,
+                                + s.Velocity * velDisFactor + distanceMoved,
                                 sprite.GetAnimationFrame(),
                                 drawTint,
                                 angle,
