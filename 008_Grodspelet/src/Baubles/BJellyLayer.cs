@@ -14,7 +14,7 @@ namespace Grodspelet.Baubles
     /// </summary>
     class BJellyLayer : BLookingHead
     {
-        public BJellyLayer(DictEntry dictEntry, Vector2 dislocation) : this(dictEntry.sprite, dictEntry.texture, dislocation)
+        public BJellyLayer(DictEntry dictEntry, Vector2 dislocation) : this(dictEntry.sprite.CloneDeep() as Sprite, dictEntry.texture, dislocation)
         {
         }
 
