@@ -573,7 +573,7 @@ namespace Grodspelet.Creatures
 							MessagePasser.Send(
 								new Message((int)Msgs.bossHeadSteal,
 									new BasicParts.Tuple<Vector2, int>(
-									-(Position + head.dislocation - p.Position + Vector2.Normalize(Vector2.Transform(p.Velocity, Quaternion.CreateFromYawPitchRoll(0, 0, 90))) * 40) / stealTime,
+									-(Position + head.dislocation - p.Position + Vector2.Normalize(Vector2.Transform(p.Velocity, Quaternion.CreateFromYawPitchRoll(0, 0, MathHelper.PiOver2))) * 40) / stealTime,
 									stealTime),
 									p,
 									head));
