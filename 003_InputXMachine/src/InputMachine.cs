@@ -55,10 +55,10 @@ namespace InputXMachine
 
             if (padState[(int)playerIndex].IsConnected)
             {
-                // Unlike the keyboard loop, this enumerates the dictionary directly, so a receiver
-                // that adds, removes or clears pad bindings while handling a press message would
-                // make the enumeration throw.
-                foreach (Buttons button in buttonsSubscribed.Keys)
+                // As in the keyboard loop, the buttons are copied first, so a receiver that adds,
+                // removes or clears pad bindings while handling a press message cannot break the
+                // enumeration.
+                foreach (Buttons button in new List<Buttons>(buttonsSubscribed.Keys))
                 {
                     if (padState[(int)playerIndex].IsButtonDown(button))
                     {
@@ -110,7 +110,7 @@ namespace InputXMachine
                 // this index.
                 if (padState[i].IsConnected && (controllerType == GamePadType.GamePad || controllerType == GamePadType.ArcadeStick || controllerType == GamePadType.DancePad || controllerType == GamePadType.BigButtonPad))
                 {
-                    foreach (Buttons button in buttonsSubscribed.Keys)
+                    foreach (Buttons button in new List<Buttons>(buttonsSubscribed.Keys))
                     {
                         if (padState[i].IsButtonDown(button))
                         {
