@@ -115,14 +115,14 @@ namespace ShaderMachine {
 					// Each pass draws the whole unshaded frame again, so with several active
 					// shaders or passes the results stack through blendState rather than chaining
 					// one shader's output into the next.
-					spriteBatch.Draw (unshadedRenderTarget, Vector2.Zero, clearColor);
+					spriteBatch.Draw (unshadedRenderTarget, Vector2.Zero, Color.White);
 					doneAnyShading = true;
 				}
 			}
 			// With no active shader or no passes, the plain frame is still drawn so the output is
 			// never left as just the clear color.
 			if (!doneAnyShading) {
-				spriteBatch.Draw (unshadedRenderTarget, Vector2.Zero, clearColor);
+				spriteBatch.Draw (unshadedRenderTarget, Vector2.Zero, Color.White);
 			}
 			spriteBatch.End();
 		}
@@ -137,11 +137,11 @@ namespace ShaderMachine {
 			shader.effect.CurrentTechnique = shader.tech;
 			foreach (EffectPass pass in shader.effect.CurrentTechnique.Passes) {
 				pass.Apply ();
-				spriteBatch.Draw (unshadedRenderTarget, Vector2.Zero, clearColor);
+				spriteBatch.Draw (unshadedRenderTarget, Vector2.Zero, Color.White);
 				doneAnyShading = true;
 			}
 			if (!doneAnyShading) {
-				spriteBatch.Draw (unshadedRenderTarget, Vector2.Zero, clearColor);
+				spriteBatch.Draw (unshadedRenderTarget, Vector2.Zero, Color.White);
 			}
 			spriteBatch.End();
 		}
