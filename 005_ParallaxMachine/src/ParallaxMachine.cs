@@ -77,10 +77,10 @@ namespace ParallaxMachine{
         /// <param name="camMovement">the actual movement of the camera</param>
         public void UpdateObject(ref float x,ref float y, Layer layer, Vector2 camMovement)
         {
-            // The object is shifted by the camera movement scaled by the layer speed, and only X
-            // and Y are touched.
-            x += layer.speed.X * camMovement.X;
-            y += layer.speed.Y * camMovement.Y;
+            // The object moves against the camera by the movement scaled by the layer speed, as the
+            // layer's tiles do, and only X and Y are touched.
+            x -= layer.speed.X * camMovement.X;
+            y -= layer.speed.Y * camMovement.Y;
         }
 
         /// <summary>
