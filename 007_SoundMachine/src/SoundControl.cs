@@ -10,8 +10,8 @@ using Microsoft.Xna.Framework.Content;
 namespace SoundMachine
 {
     /// <summary>
-    /// Routes message-system messages to sound actions; the engine, banks and cue list exist only
-    /// when the file-loading constructor is used.
+    /// Routes message-system messages to sound actions; the engine and banks exist only when the
+    /// file-loading constructor is used.
     /// </summary>
     public class SoundControl : ISubscriber
     {
@@ -32,12 +32,12 @@ namespace SoundMachine
             engine = new AudioEngine(settingsFile + ".xgs");
             waves = new WaveBank(engine, waveBankFile + ".xwb");
             sounds = new SoundBank(engine, soundBankFile + ".xsb");
-
-            cues = new List<Cue>();
         }
 
         public SoundControl(int playSoundMsg, int stopSoundMsg, int pauseSoundsMsg, int resumeSoundsMsg, int stopAllMsg, int setVariableMsg)
         {
+            cues = new List<Cue>();
+
             // Each message type id must be distinct, since a duplicate key makes the initializer
             // throw.
             actions = new Dictionary<int,Action<Message>>()
@@ -98,8 +98,10 @@ namespace SoundMachine
 
             if (c != null)
             {
+                // Cues that have finished are disposed and dropped before the new one plays: cues
+                // of one name share their sound, so once it plays they no longer read as stopped.
+                cues.FindAll(old => old.IsStopped).ForEach(old => { old.Dispose(); cues.Remove(old); });
                 c.Play();
-                // Cues stay in the list after they finish, only StopSound removes one.
                 cues.Add(c);
             }
         }
@@ -129,6 +131,7 @@ namespace SoundMachine
             if (toStop != null)
             {
                 toStop.Stop(AudioStopOptions.Immediate);
+                toStop.Dispose();
                 cues.Remove(toStop);
             }
         }
