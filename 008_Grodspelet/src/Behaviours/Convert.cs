@@ -207,7 +207,7 @@ namespace Grodspelet.Behaviours
             if (target is Player)
             {
                 // Drives the player's warning value down as the angle grows toward the goal.
-                distanceToDeath.value = 600 + conversionAngleGoal - conversionAngle * 600 / MathHelper.Pi;
+                distanceToDeath.value = 600 + (conversionAngleGoal - conversionAngle) * 600 / MathHelper.Pi;
                 MessagePasser.Send(new Message((int)Msgs.distanceToDeath, distanceToDeath, this));
             }
 
