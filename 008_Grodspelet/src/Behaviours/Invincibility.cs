@@ -65,11 +65,10 @@ namespace Grodspelet.Behaviours
                     return;
                 }
 
-                // Bubbles come out only during the first bubbleFreq milliseconds of each
-                // activation, three per frame, because bubbleTimer is reset only when the effect
-                // ends.
-                if (bubbleTimer <= bubbleFreq)
+                // Three bubbles come out every bubbleFreq milliseconds while the effect lasts.
+                if (bubbleTimer >= bubbleFreq)
                 {
+                    bubbleTimer = 0;
                     for (int i = 0; i < 3; i++)
                     {
                         // The same message object is reused, and only its position changes for
