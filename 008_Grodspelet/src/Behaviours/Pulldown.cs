@@ -98,6 +98,7 @@ namespace Grodspelet.Behaviours
                     // so either sprite can be grabbed again.
                     if (hitByBubble) {
                         grappling = false;
+                        grappleCDTimer = grappleCooldown;
                         hitByBubble = false;
                         ((Enemy)s).isGrabbing = false;
                         target.isGrabbed = false;
@@ -169,6 +170,7 @@ namespace Grodspelet.Behaviours
                                 // gets Die() here; a player is only reported through EnemyKilled.
                                 target.Position = new Vector2(640f, -300);
                                 grappling = false;
+                                grappleCDTimer = grappleCooldown;
                                 if (target.Art == ObjectArt.frog)
                                     target.Die();
                                 ((Enemy)s).isGrabbing = false;
