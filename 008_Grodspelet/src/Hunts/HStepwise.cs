@@ -62,8 +62,8 @@ namespace Grodspelet.Hunts
                 if (delayTimer >= delayTime)
                 {
                     #region Accelerate
-                    // Normalize gives NaN when the enemy already sits on DesiredPosition.
-                    s.Move(Vector2.Normalize(s.DesiredPosition - s.Position) * s.AccVelocity);
+                    // An enemy that already sits on DesiredPosition has no direction to speed up in.
+                    s.Move(s.DesiredPosition == s.Position ? Vector2.Zero : Vector2.Normalize(s.DesiredPosition - s.Position) * s.AccVelocity);
 
                     if (s.Velocity.Length() >= s.MaxVelocity)
                     {
@@ -81,7 +81,8 @@ namespace Grodspelet.Hunts
                 // Braking is twice DecVelocity, while velocityAid keeps steering toward the
                 // desired position.
                 s.Velocity -= Vector2.Normalize(s.Velocity) * 2f * s.DecVelocity;
-                s.Velocity += Vector2.Normalize(s.DesiredPosition - s.Position) * velocityAid;
+                if (s.DesiredPosition != s.Position)
+                    s.Velocity += Vector2.Normalize(s.DesiredPosition - s.Position) * velocityAid;
 
                 if (s.Velocity.Length() <= minSpeed)
                     accing = true;
