@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BasicParts;
 using MessageMachine;
+using Microsoft.Xna.Framework.Graphics;
 using ParallaxMachine;
 using Xunit;
 
@@ -59,6 +60,42 @@ namespace Grodspelet.Tests
             Assert.True(parallax.AddForeground(front, parallax.Foreground[0], 0));
             Assert.Same(back, parallax.Background[0].backgrounds[1, 0]);
             Assert.Same(front, parallax.Foreground[0].backgrounds[1, 0]);
+        }
+
+        [Fact]
+        public void AnObjectOnALayerMovesWithTheLayersTiles()
+        {
+            var parallax = new ParallaxManager();
+            var tile = new Image(0, 0, 10, 100);
+            parallax.AddBackgroundLayer(new Image[,] { { tile } }, new Vector2(0.5f, 0.5f), 1);
+            parallax.Update(new Vector2(0, 10));
+            float x = 0, y = 0;
+            parallax.UpdateObject(ref x, ref y, parallax.Background[0], new Vector2(0, 10));
+            Assert.Equal(tile.Position.Y, y);
+        }
+
+        [Fact]
+        public void DrawEffectsPassesTheSceneOnUntintedWhateverTheClearColor()
+        {
+            var h = new GameHarness();
+            var pixels = new Microsoft.Xna.Framework.Color[16];
+            h.Run(() =>
+            {
+                var device = h.Game.GraphicsDevice;
+                var shaders = new ShaderMachine.ShaderManager(device);
+                var target = new RenderTarget2D(device, 4, 4);
+                var white = new Texture2D(device, 1, 1);
+                white.SetData(new[] { Microsoft.Xna.Framework.Color.White });
+                var batch = new SpriteBatch(device);
+                shaders.DrawPreparation(Microsoft.Xna.Framework.Color.CornflowerBlue, target);
+                batch.Begin();
+                batch.Draw(white, new Microsoft.Xna.Framework.Rectangle(0, 0, 4, 4), Microsoft.Xna.Framework.Color.White);
+                batch.End();
+                shaders.DrawEffects(batch, BlendState.AlphaBlend, Microsoft.Xna.Framework.Color.CornflowerBlue);
+                device.SetRenderTarget(null);
+                target.GetData(pixels);
+            });
+            Assert.All(pixels, c => Assert.Equal(Microsoft.Xna.Framework.Color.White, c));
         }
     }
 }

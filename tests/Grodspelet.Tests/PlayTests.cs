@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
@@ -199,10 +200,23 @@ namespace Grodspelet.Tests
             h.Run(() => MessagePasser.Send(new Message((int)Msgs.reachedBottom)));
             ObjectManager.currentWave.enemies.Single().Position = player.Position;
             var restart = new Recorder(Msgs.restartWave);
+            var converted = new Recorder(Msgs.converted);
             h.StepUntil(() => !player.Alive, 60000);
             h.StepUntil(() => restart.Got.Any(m => (bool)m.extraInfo), 10000);
             Assert.True(player.Alive);
             Assert.InRange(player.Health, player.HealthMax - 100, player.HealthMax);
+            Assert.Single(converted.Got);
+        }
+
+        [Fact]
+        public void AStillPlayerBreathesItsBubblesOutWhereItFloats()
+        {
+            var h = new GameHarness();
+            h.Dive();
+            var breaths = new Recorder(Msgs.breatheHealth);
+            h.StepUntil(() => breaths.Got.Count >= 2, 8000);
+            Assert.Equal(Vector2.Zero, ObjectManager.player.Velocity);
+            Assert.All(breaths.Got, m => Assert.False(float.IsNaN(((Vector2)m.extraInfo).X)));
         }
 
         [Fact]
@@ -293,6 +307,18 @@ namespace Grodspelet.Tests
                 }
             });
             Assert.True(step.Wait(5000));
+        }
+
+        [Fact]
+        public void DisposingTheScreenReleasesItsTargetsAndSubscriptions()
+        {
+            var h = new GameHarness();
+            var screen = h.Screen;
+            var target = (Microsoft.Xna.Framework.Graphics.RenderTarget2D)typeof(Screens.GameScreen).GetField("screenTarget", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+            var subscribers = (System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<ISubscriber>>)typeof(MessagePasser).GetField("subscribers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            h.Run(() => screen.Dispose());
+            Assert.True(target.IsDisposed);
+            Assert.DoesNotContain(screen, subscribers[(int)Msgs.keyUp]);
         }
 
         [Fact]

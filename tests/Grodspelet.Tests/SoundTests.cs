@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using EasyConfig;
 using MessageMachine;
@@ -41,7 +42,7 @@ namespace Grodspelet.Tests
         /// <summary>
         /// The game's sound, built as Grodspelet.Initialize builds it, alone on the message passer.
         /// </summary>
-        static AudioControl ShippedSound()
+        static AudioControl ShippedSound(float? volume = null)
         {
             GameHarness.ResetMessages();
             var audio = new ConfigFile("Content/Config.cfg").SettingGroups["Audio"];
@@ -49,7 +50,7 @@ namespace Grodspelet.Tests
                 "GrodspeletContent_WinSound\\" + audio.Settings["sWinWaveFile"].GetValueAsString(),
                 "GrodspeletContent_WinSound\\" + audio.Settings["sWinSoundFile"].GetValueAsString(),
                 new LevelReader().ReadSounds("Content/" + audio.Settings["sSounds"].GetValueAsString()),
-                audio.Settings["fVolume"].GetValueAsFloat());
+                volume ?? audio.Settings["fVolume"].GetValueAsFloat());
         }
 
         [Fact]
@@ -70,6 +71,39 @@ namespace Grodspelet.Tests
             });
             Thread.Sleep(300);
             Assert.True(SoundSince(start));
+        }
+
+        [Fact]
+        public void AVolumeOfZeroSilencesTheCuesFromTheStart()
+        {
+            var h = new GameHarness();
+            AudioControl sound = null;
+            h.Run(() => sound = ShippedSound(0));
+            Thread.Sleep(2500);
+            long start = WavLength;
+            h.Run(() =>
+            {
+                MessagePasser.Send(new Message((int)Msgs.startGame));
+                sound.Update();
+            });
+            Thread.Sleep(300);
+            Assert.False(SoundSince(start));
+        }
+
+        [Fact]
+        public void FinishedCuesAreLetGoWhenTheNextOnePlays()
+        {
+            var h = new GameHarness();
+            AudioControl sound = null;
+            h.Run(() => sound = ShippedSound());
+            for (int i = 0; i < 3; i++)
+            {
+                h.Run(() => MessagePasser.Send(new Message((int)Msgs.playSound, "Dive", null)));
+                Thread.Sleep(1500);
+                h.Run(() => sound.Update());
+            }
+            var control = typeof(AudioControl).GetField("soundControl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sound);
+            Assert.Single((System.Collections.IList)control.GetType().GetField("cues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control));
         }
 
         [Fact]
