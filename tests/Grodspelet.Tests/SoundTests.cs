@@ -54,40 +54,27 @@ namespace Grodspelet.Tests
         }
 
         [Fact]
-        public void AMessageMappedInTheSoundsFilePlaysItsCue()
+        public void AMessageMappedInTheSoundsFilePlaysItsCueAtTheGivenVolume()
         {
             var h = new GameHarness();
-            AudioControl sound = null;
-            h.Run(() => sound = ShippedSound());
-            Thread.Sleep(2500);
-            long start = WavLength;
-            Thread.Sleep(300);
-            Assert.False(SoundSince(start));
-            start = WavLength;
-            h.Run(() =>
+            // A volume of zero silences the cue from the start; the configured one plays it.
+            foreach (float? volume in new float?[] { 0, null })
             {
-                MessagePasser.Send(new Message((int)Msgs.startGame));
-                sound.Update();
-            });
-            Thread.Sleep(300);
-            Assert.True(SoundSince(start));
-        }
-
-        [Fact]
-        public void AVolumeOfZeroSilencesTheCuesFromTheStart()
-        {
-            var h = new GameHarness();
-            AudioControl sound = null;
-            h.Run(() => sound = ShippedSound(0));
-            Thread.Sleep(2500);
-            long start = WavLength;
-            h.Run(() =>
-            {
-                MessagePasser.Send(new Message((int)Msgs.startGame));
-                sound.Update();
-            });
-            Thread.Sleep(300);
-            Assert.False(SoundSince(start));
+                AudioControl sound = null;
+                h.Run(() => sound = ShippedSound(volume));
+                Thread.Sleep(2500);
+                long start = WavLength;
+                Thread.Sleep(300);
+                Assert.False(SoundSince(start));
+                start = WavLength;
+                h.Run(() =>
+                {
+                    MessagePasser.Send(new Message((int)Msgs.startGame));
+                    sound.Update();
+                });
+                Thread.Sleep(300);
+                Assert.Equal(volume == null, SoundSince(start));
+            }
         }
 
         [Fact]
