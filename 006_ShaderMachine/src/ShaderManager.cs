@@ -150,6 +150,13 @@ namespace ShaderMachine {
 			DrawEffect (spriteBatch, effects.FirstOrDefault (e => e.name == shaderName), blendState, clearColor);
 		}
 
+		/// <summary>
+		/// Releases the offscreen target; the manager draws nothing after this.
+		/// </summary>
+		public void Dispose() {
+			unshadedRenderTarget.Dispose ();
+		}
+
 		RenderTarget2D CloneRenderTarget(GraphicsDevice device) {
 			return new RenderTarget2D (device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, false, device.DisplayMode.Format, DepthFormat.Depth24Stencil8);
 		}

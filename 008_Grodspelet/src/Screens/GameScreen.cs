@@ -1379,7 +1379,7 @@ namespace Grodspelet.Screens
         public void Dispose()
         {
             // Disposing clears the object manager's contents, ends the screen's subscriptions and
-            // releases its render targets.
+            // releases its render targets and its shader manager's.
             objectManager.ClearAll();
             MessagePasser.Unsubscribe(new int[] { (int)Msgs.restartWave, (int)Msgs.bossDead, (int)Msgs.revive, (int)Msgs.keyUp, (int)Msgs.keyDown, (int)Msgs.leftStickY,
                 (int)Msgs.keyLeft, (int)Msgs.keyRight, (int)Msgs.keySpace, (int)Msgs.keyRestart, (int)Msgs.keyEscape, (int)Msgs.keyQ, 93, 95 }, this);
@@ -1388,6 +1388,7 @@ namespace Grodspelet.Screens
             finalTarget.Dispose();
             lightTarget.Dispose();
             surfaceTarget.Dispose();
+            shaders.Dispose();
         }
     }
 }
