@@ -72,8 +72,8 @@ namespace Grodspelet.Behaviours
                     s.Mirror = Microsoft.Xna.Framework.Graphics.SpriteEffects.None;
 
                 // Overshoot is dropped rather than carried over, so the boost always lasts the
-                // full boostDuration.
-                if (stopTimer < 0)
+                // full boostDuration; a stop that runs out exactly hands over too.
+                if (stopTimer <= 0)
                 {
                     stopTimer = 0;
                     boostTimer = boostDuration;
