@@ -679,17 +679,15 @@ namespace Grodspelet.Creatures
 
 		private void SpawnMoose()
 		{
-			// With no dead, still, unqueued moose in the wave, none is revived. The start index
-			// counts only moose but walks the whole wave.
-			if (!bossWave.Any(e => !e.Alive && !resurrectees.Contains(e) && e.Velocity.Length() == 0 && e.Art == ObjectArt.moose))
+			// Only a dead, still, unqueued moose can be revived; with none in the wave, none is.
+			// The start index counts only moose but walks the whole wave.
+			Func<Enemy, bool> revivable = e => !e.Alive && !resurrectees.Contains(e) && e.Velocity.Length() == 0 && e.Art == ObjectArt.moose;
+			if (!bossWave.Any(revivable))
 				return;
 			int current = HelperMachine.Random.Rand.Next(bossWave.Count(e => e.Art == ObjectArt.moose));
 			int next;
 
-			while (bossWave[current].Alive
-				|| resurrectees.Contains(bossWave[current])
-				|| bossWave[current].Velocity.Length() > 0 
-				|| bossWave[current].Art != ObjectArt.moose)
+			while (!revivable(bossWave[current]))
 			{
 				// Wraps to index 0 after the last wave member.
 				next = (current == bossWave.Count - 1 ? 0 : current + 1);
