@@ -8,7 +8,7 @@ namespace Grodspelet
     {
         // What an unassigned Message carries.
         ANY = 0,
-        // Numbers written in the code itself.
+        // Fixed values.
         pauseSoundCategory = 54,
         restartWave = 80,
         bossStart = 81,

@@ -300,7 +300,7 @@ namespace Grodspelet.Creatures
 			scaleValues = new List<float> { 1f, 0.8f, 0.6f, 0.5f, 0.4f };
 
 			active = false;
-			MessagePasser.Subscribe(81, this);
+			MessagePasser.Subscribe((int)Msgs.bossStart, this);
 
 			bossWave = new List<Enemy>();
 			resurrectees = new List<Enemy>();
@@ -728,7 +728,7 @@ namespace Grodspelet.Creatures
 			{
 				case (int)Msgs.bossStart:
 					active = true;
-					MessagePasser.Subscribe(80, this);
+					MessagePasser.Subscribe((int)Msgs.restartWave, this);
 					SetupBossWave();
 					break;
 				case (int)Msgs.restartWave:

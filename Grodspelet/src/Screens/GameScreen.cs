@@ -429,10 +429,10 @@ namespace Grodspelet.Screens
                     InputXMachine.InputWin.AddKey(Keys.R, (int)Msgs.keyRestart, this);
                     InputXMachine.InputWin.AddKey(Keys.Escape, (int)Msgs.keyEscape, this);
                     InputXMachine.InputWin.AddKey(Keys.Q, (int)Msgs.keyQ, this);
-                    InputXMachine.Input360.AddPadButton(Buttons.Start, 95, this);
+                    InputXMachine.Input360.AddPadButton(Buttons.Start, (int)Msgs.padStart, this);
                     InputXMachine.Input360.AddPadButton(Buttons.Back, (int)Msgs.keyRestart, this);
-                    InputXMachine.Input360.AddPadButton(Buttons.B, 93, this);
-                    InputXMachine.Input360.AddPadButton(Buttons.Back, 93, this);
+                    InputXMachine.Input360.AddPadButton(Buttons.B, (int)Msgs.padB, this);
+                    InputXMachine.Input360.AddPadButton(Buttons.Back, (int)Msgs.padB, this);
                     InputXMachine.Input360.AddPadButton(Buttons.Y, (int)Msgs.keyQ, this);
                 }
             }
@@ -1275,7 +1275,7 @@ namespace Grodspelet.Screens
                     if ((bool)msg.extraInfo == false)
                     {
                         gameState.IsRestartFading = true;
-                        MessagePasser.Send(new Message(54, "BossMusic", this));
+                        MessagePasser.Send(new Message((int)Msgs.stopBossMusic, "BossMusic", this));
                     }
                     else
                         UnpauseGame();
@@ -1382,7 +1382,7 @@ namespace Grodspelet.Screens
             // releases its render targets and its shader manager's.
             objectManager.ClearAll();
             MessagePasser.Unsubscribe(new int[] { (int)Msgs.restartWave, (int)Msgs.bossDead, (int)Msgs.revive, (int)Msgs.keyUp, (int)Msgs.keyDown, (int)Msgs.leftStickY,
-                (int)Msgs.keyLeft, (int)Msgs.keyRight, (int)Msgs.keySpace, (int)Msgs.keyRestart, (int)Msgs.keyEscape, (int)Msgs.keyQ, 93, 95 }, this);
+                (int)Msgs.keyLeft, (int)Msgs.keyRight, (int)Msgs.keySpace, (int)Msgs.keyRestart, (int)Msgs.keyEscape, (int)Msgs.keyQ, (int)Msgs.padB, (int)Msgs.padStart }, this);
             screenTarget.Dispose();
             brightnessTarget.Dispose();
             finalTarget.Dispose();
