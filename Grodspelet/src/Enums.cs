@@ -154,15 +154,15 @@ namespace Grodspelet
         setShaderInactive = ceaseEffect,
         blinkActivate = playerGotHit,
         keySpace = pressBoost,
-        leftStickX = (int)KeyActions.collectFuel,
-        leftStickY = (int)KeyActions.collectAir,
+        leftStickX = KeyActions.collectFuel,
+        leftStickY = KeyActions.collectAir,
         PlaySong = playSound,
         startBossMusic = playSound,
         clipWave = playSound,
         stopBossMusic = pauseSoundCategory,
         pauseMusic = resumeSoundCategory,
         continueMusic = pauseResumeSound,
-        changeSoundEventParameters = (int)MessageMachine.SystemMessages.setPlaybackVariable,
+        changeSoundEventParameters = MessageMachine.SystemMessages.setPlaybackVariable,
         UpdateSound = changeSoundEventParameters,
         distanceToDeath = changeSoundEventParameters,
     }
@@ -178,9 +178,9 @@ namespace Grodspelet
         MBossHurt,
         ResetShader,
         StartBossHurtAndOut,
-        DeleteObject = (int)Msgs.killMe,
-        LegSpawn = (int)Msgs.dropLegs,
-        AnimationComplete = (int)Msgs.animationFinished,
+        DeleteObject = Msgs.killMe,
+        LegSpawn = Msgs.dropLegs,
+        AnimationComplete = Msgs.animationFinished,
     }
 
     public enum MessageTag
@@ -191,20 +191,20 @@ namespace Grodspelet
         COLL_LEG,
         PLAY_SFX_HEALTH,
         PLAY_SFX_POISON,
-        COLL_HEALTH = (int)Msgs.collWithHealthBubble,
-        COLL_PLAYER = (int)Msgs.collWithPlayer,
-        COLL_FROG = (int)Msgs.collWithFrog,
-        COLL_JELLY = (int)Msgs.collWithJelly,
-        COLL_MOOSE = (int)Msgs.collWithMoose,
-        COLL_POISON = (int)Msgs.collWithPoisonBubble,
-        ANIMATION_FINISHED = (int)Msgs.animationFinished,
-        SPAWN_RING = (int)Msgs.makeWaterRingsMini,
+        COLL_HEALTH = Msgs.collWithHealthBubble,
+        COLL_PLAYER = Msgs.collWithPlayer,
+        COLL_FROG = Msgs.collWithFrog,
+        COLL_JELLY = Msgs.collWithJelly,
+        COLL_MOOSE = Msgs.collWithMoose,
+        COLL_POISON = Msgs.collWithPoisonBubble,
+        ANIMATION_FINISHED = Msgs.animationFinished,
+        SPAWN_RING = Msgs.makeWaterRingsMini,
     }
 
     public enum MessageTypes
     {
         PopScreen = 30,
-        Exit = (int)Msgs.exitGame,
+        Exit = Msgs.exitGame,
     }
 
     /// <summary>
@@ -225,7 +225,7 @@ namespace Grodspelet
 
     public enum SoundMsgs
     {
-        remapSound = (int)Msgs.changeSoundEventParameters,
+        remapSound = Msgs.changeSoundEventParameters,
     }
 
     /// <summary>
@@ -318,6 +318,6 @@ namespace Grodspelet
 
     public enum Animations
     {
-        knocked = (int)AnimationType.Damage,
+        knocked = AnimationType.Damage,
     }
 }

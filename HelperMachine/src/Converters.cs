@@ -29,7 +29,7 @@ namespace HelperMachine
 
         public static Microsoft.Xna.Framework.Vector2 Vector2FromInt2(int[] i)
         {
-            return new Microsoft.Xna.Framework.Vector2(((float)i[0]), ((float)i[1]));
+            return new Microsoft.Xna.Framework.Vector2(i[0], i[1]);
         }
 
         public static Microsoft.Xna.Framework.Vector2 Vector2FromFloat2(float[] f)

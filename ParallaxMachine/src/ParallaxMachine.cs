@@ -55,11 +55,11 @@ namespace ParallaxMachine{
                         // -201 moves to 399.
                         if (background.Position.Y < -background.Size.Y)
                         {
-                            background.Position += new Vector2(0, (int)size.Y);
+                            background.Position += new Vector2(0, size.Y);
                         }
                         else if (background.Position.Y > size.Y - background.Size.Y)
                         {
-                            background.Position -= new Vector2(0, (int)size.Y);
+                            background.Position -= new Vector2(0, size.Y);
                         }
                     }
 
@@ -260,10 +260,10 @@ namespace ParallaxMachine{
             // heights in column 0. Tiles of 256x128 in a 3x2 grid give a size of (768, 256). The
             // array needs at least one row and column with non-null cells there.
             for (int x = 0; x < backgrounds.GetLength(0); x++)
-                size.X += (int)backgrounds[x, 0].Size.X;
+                size.X += backgrounds[x, 0].Size.X;
             // The vertical wrapping in UpdateLayers relies on this total height.
             for (int y = 0; y < backgrounds.GetLength(1); y++)
-                size.Y += (int)backgrounds[0, y].Size.Y;
+                size.Y += backgrounds[0, y].Size.Y;
         }
     }
 }

@@ -279,7 +279,7 @@ namespace Grodspelet.Behaviours
         }
         public void Receive(Message msg)
         {
-            switch ((int)msg.msgType)
+            switch (msg.msgType)
             {
                 case (int)Msgs.restartWave:
                     // Only a restart carrying true resets the grab state.

@@ -79,7 +79,7 @@ namespace Grodspelet.Controllers
             Msgs msgt = (Msgs)msg.msgType;
 
             // Senders that are not sprites use the na entry.
-            ObjectArt art = (ObjectArt)(msg.sender is Sprite ? ((Sprite)msg.sender).Art : ObjectArt.na);
+            ObjectArt art = msg.sender is Sprite ? ((Sprite)msg.sender).Art : ObjectArt.na;
 
             // A sound for the sender's kind wins over the na fallback, and each sound is queued at
             // most once per update.

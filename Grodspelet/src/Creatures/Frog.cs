@@ -199,7 +199,7 @@ namespace Grodspelet.Creatures
                 knockVel = Vector2.Normalize(distance) * knockback + s.Velocity*1f + ((Player)s).boost.vel * 0.8f;
             else
                 //Random knockback if the two are on top/bottom of each other
-                knockVel = Vector2.Normalize(new Vector2((float)HelperMachine.Random.Rand.Next(), (float)HelperMachine.Random.Rand.Next()));
+                knockVel = Vector2.Normalize(new Vector2(HelperMachine.Random.Rand.Next(), HelperMachine.Random.Rand.Next()));
 
 
             // The knock message and the paddle animation fire only once per nudge window, while
@@ -252,7 +252,7 @@ namespace Grodspelet.Creatures
                 knockVel = Vector2.Normalize(distance) * knockback;
             else
                 //Random knockback if the two are on top/bottom of each other
-                knockVel = Vector2.Normalize(new Vector2((float)HelperMachine.Random.Rand.Next(), (float)HelperMachine.Random.Rand.Next()));
+                knockVel = Vector2.Normalize(new Vector2(HelperMachine.Random.Rand.Next(), HelperMachine.Random.Rand.Next()));
 
             if (!nudged)
                 MessagePasser.Send(new Message((int)MsgTypes.KnockbackFrog, s, s));
@@ -287,7 +287,7 @@ namespace Grodspelet.Creatures
                 knockVel = Vector2.Normalize(distance) * knockback + s.Velocity * 0.9f;
             else
                 //Random knockback if the two are on top/bottom of each other
-                knockVel = Vector2.Normalize(new Vector2((float)HelperMachine.Random.Rand.Next(), (float)HelperMachine.Random.Rand.Next()));
+                knockVel = Vector2.Normalize(new Vector2(HelperMachine.Random.Rand.Next(), HelperMachine.Random.Rand.Next()));
 
             //Decrease health
             //Knockback if not being knocked back

@@ -102,7 +102,7 @@ namespace Grodspelet.World
             MessagePasser.Subscribe(new int[] { (int)Msgs.newWave, (int)Msgs.finishedWave, (int)Msgs.reachedBottom,
             (int)Msgs.bossDead, (int)Msgs.playerGotHit, (int)Msgs.playerSuffocating, (int)Msgs.frogSaved,
                 (int)Msgs.ceaseEffect, (int)Msgs.applyEffect, (int)Msgs.restartWave},
-                (ISubscriber)this);
+                this);
         }
         #endregion
 
@@ -212,7 +212,7 @@ namespace Grodspelet.World
                 case ReviveLightState.Decrease:
                     // Fades by 16% per frame rather than per millisecond, so the fade length
                     // depends on frame rate.
-                    reviveLightColor *= (float)(1 - reviveLightSpeed);
+                    reviveLightColor *= (1 - reviveLightSpeed);
                     if (reviveLightColor.A <= 10)
                     {
                         reviveLightState = ReviveLightState.Neutral;

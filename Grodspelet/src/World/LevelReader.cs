@@ -249,7 +249,7 @@ namespace Grodspelet.World
                 Texture2D texture = Grodspelet.content.Load<Texture2D>(initPath + rowSplit[i].Trim());
                 // The division is done in integers, so an odd width difference rounds toward zero.
                 float offset = (Grodspelet.ScreenBounds.Width - texture.Width) / 2; // Center the background in the middle of the screen.
-                tempImg[0, i - 1] = new Creatures.Background(new Vector2((float)offset, (float)yoffset),
+                tempImg[0, i - 1] = new Creatures.Background(new Vector2(offset, yoffset),
                     new Point(texture.Width, texture.Height), texture);
                 yoffset += texture.Height;
             }

@@ -80,7 +80,7 @@ namespace Grodspelet.World
 
             propSurfaceBottom = new Props(ObjectArt.doodle, Vector2.Zero, 
                 Grodspelet.content.Load<Texture2D>("Graphics\\Prop\\surface_bottom"), 
-                1 - (float)parallax.Foreground[0].index*0.0001f-0.00005f);
+                1 - parallax.Foreground[0].index*0.0001f-0.00005f);
            
             propSurfaceBottom.layer = parallax.Foreground[0];
             propSurfaceBottom.Position = new Vector2(640, 476);
