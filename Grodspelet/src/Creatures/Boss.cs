@@ -685,13 +685,11 @@ namespace Grodspelet.Creatures
 			if (!bossWave.Any(revivable))
 				return;
 			int current = HelperMachine.Random.Rand.Next(bossWave.Count(e => e.Art == ObjectArt.moose));
-			int next;
 
 			while (!revivable(bossWave[current]))
 			{
 				// Wraps to index 0 after the last wave member.
-				next = (current == bossWave.Count - 1 ? 0 : current + 1);
-				current = next;
+				current = (current == bossWave.Count - 1 ? 0 : current + 1);
 			}
 
 			resurrectTimer = RESURRECT_TIME;

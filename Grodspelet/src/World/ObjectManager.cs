@@ -75,9 +75,6 @@ namespace Grodspelet.World
                                                                 GameScreen.Values.SettingGroups["Values"].Settings["iEnemyStartMaxDist"].GetValueAsInt(), out MaxDepth);
             lvlReader.ReadProps(propPath, parallax, ref Props, ref PropsF);
 
-            var temp = Props.OrderByDescending(s => s.Position.Y).ToList();
-            temp = PropsF.OrderByDescending(s => s.Position.Y).ToList();
-
             propSurfaceBottom = new Props(ObjectArt.doodle, Vector2.Zero, 
                 Grodspelet.content.Load<Texture2D>("Graphics\\Prop\\surface_bottom"), 
                 1 - parallax.Foreground[0].index*0.0001f-0.00005f);
