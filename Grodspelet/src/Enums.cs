@@ -9,7 +9,7 @@ namespace Grodspelet
         // What an unassigned Message carries.
         ANY = 0,
         // Fixed values.
-        pauseSoundCategory = 54,
+        stopSound = 54,
         restartWave = 80,
         bossStart = 81,
         padB = 93,
@@ -17,9 +17,9 @@ namespace Grodspelet
 
         // Sound control, in the order AudioControl hands the ids to SoundControl.
         playSound = 100,
-        resumeSoundCategory,
-        pauseResumeSound,
-        directSoundAlteration,
+        pauseSounds,
+        resumeSounds,
+        stopAllSounds,
 
         // World and waves.
         killMe,
@@ -154,14 +154,14 @@ namespace Grodspelet
         setShaderInactive = ceaseEffect,
         blinkActivate = playerGotHit,
         keySpace = pressBoost,
-        leftStickX = KeyActions.collectFuel,
-        leftStickY = KeyActions.collectAir,
+        leftStickX = KeyActions.leftStickX,
+        leftStickY = KeyActions.leftStickY,
         PlaySong = playSound,
         startBossMusic = playSound,
         clipWave = playSound,
-        stopBossMusic = pauseSoundCategory,
-        pauseMusic = resumeSoundCategory,
-        continueMusic = pauseResumeSound,
+        stopBossMusic = stopSound,
+        pauseMusic = pauseSounds,
+        continueMusic = resumeSounds,
         changeSoundEventParameters = MessageMachine.SystemMessages.setPlaybackVariable,
         UpdateSound = changeSoundEventParameters,
         distanceToDeath = changeSoundEventParameters,
@@ -208,19 +208,20 @@ namespace Grodspelet
     }
 
     /// <summary>
-    /// The input machines' own ids; collectFuel and collectAir are the pad stick's X and Y.
+    /// The input machines' own ids: the keyboard's and the pad's add, remove and clear messages,
+    /// and the pad stick's X and Y.
     /// </summary>
     public enum KeyActions
     {
-        left = 10,
-        right,
-        jump,
-        slide,
-        collectFuel,
-        collectAir,
+        addKey = 10,
+        removeKey,
+        clearKeys,
+        clearPadButtons,
+        leftStickX,
+        leftStickY,
         Fullscreen,
-        up,
-        down,
+        addPadButton,
+        removePadButton,
     }
 
     public enum SoundMsgs

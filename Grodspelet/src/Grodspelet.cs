@@ -88,8 +88,8 @@ namespace Grodspelet
 
 			audioControl = new AudioControl("GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinSettings"].GetValueAsString(), "GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinWaveFile"].GetValueAsString(), "GrodspeletContent_WinSound\\" + config.SettingGroups["Audio"].Settings["sWinSoundFile"].GetValueAsString(), new LevelReader().ReadSounds(content.RootDirectory + "/" + config.SettingGroups["Audio"].Settings["sSounds"].GetValueAsString()), config.SettingGroups["Audio"].Settings["fVolume"].GetValueAsFloat());
 
-			input = new InputWin((int)KeyActions.left, (int)KeyActions.right, (int)KeyActions.jump);
-			inputPad = new Input360((int)KeyActions.up, (int)KeyActions.down, (int)KeyActions.slide, (int)KeyActions.collectFuel, (int)KeyActions.collectAir);
+			input = new InputWin((int)KeyActions.addKey, (int)KeyActions.removeKey, (int)KeyActions.clearKeys);
+			inputPad = new Input360((int)KeyActions.addPadButton, (int)KeyActions.removePadButton, (int)KeyActions.clearPadButtons, (int)KeyActions.leftStickX, (int)KeyActions.leftStickY);
 			
 			screens = new Stack<IScreen>();
 

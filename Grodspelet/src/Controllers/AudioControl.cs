@@ -26,10 +26,10 @@ namespace Grodspelet.Controllers
             waveBankFile,
             soundBankFile,
             (int)Msgs.playSound,
-            (int)Msgs.pauseSoundCategory,
-            (int)Msgs.resumeSoundCategory,
-            (int)Msgs.pauseResumeSound,
-            (int)Msgs.directSoundAlteration,
+            (int)Msgs.stopSound,
+            (int)Msgs.pauseSounds,
+            (int)Msgs.resumeSounds,
+            (int)Msgs.stopAllSounds,
             (int)Msgs.changeSoundEventParameters
             );
             soundControl.SetGlobalVolume(volume);
