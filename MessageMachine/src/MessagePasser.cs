@@ -12,7 +12,7 @@ namespace MessageMachine
         /// Calls Receive&lt;T&gt; on every generic listener registered under the type; an unknown
         /// type sends nothing.
         /// </summary>
-        public static void Send<T>(int type) { if (subs.ContainsKey(type)) { subs[type].ForEach(s => { s.Receive<T>(type); }); } }
+        public static void Send<T>(int type) { if (genSubscribers.ContainsKey(type)) { genSubscribers[type].ForEach(s => { s.Receive<T>(type); }); } }
 
         /// <summary>
         /// Sends a message to all subscribers by passing it around
@@ -57,9 +57,9 @@ namespace MessageMachine
         /// <param name="self">The subscribing listener</param>
         public static bool Subscribe(int msgType, IGenSubscriber self)
         {
-            if (!subs.ContainsKey(msgType)) { subs.Add(msgType, new List<IGenSubscriber>()); }
-            if (subs[msgType].Contains(self)) { return false; }
-            subs[msgType].Add(self);
+            if (!genSubscribers.ContainsKey(msgType)) { genSubscribers.Add(msgType, new List<IGenSubscriber>()); }
+            if (genSubscribers[msgType].Contains(self)) { return false; }
+            genSubscribers[msgType].Add(self);
             return true;
         }
 
@@ -111,7 +111,7 @@ namespace MessageMachine
             for (int i = 0; i < msgTypes.Length; i++) { Unsubscribe(msgTypes[i], self); }
         }
 
-        private static Dictionary<int, List<IGenSubscriber>> subs = new Dictionary<int, List<IGenSubscriber>>();
+        private static Dictionary<int, List<IGenSubscriber>> genSubscribers = new Dictionary<int, List<IGenSubscriber>>();
         private static Dictionary<int, List<ISubscriber>> subscribers = new Dictionary<int, List<ISubscriber>>();
         private static Dictionary<int, List<ISubscriber>> subscribersPremium = new Dictionary<int, List<ISubscriber>>();
     }

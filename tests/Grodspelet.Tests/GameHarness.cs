@@ -93,7 +93,7 @@ namespace Grodspelet.Tests
 
         public static void ResetMessages()
         {
-            foreach (string field in new[] { "subs", "subscribers", "subscribersPremium" })
+            foreach (string field in new[] { "genSubscribers", "subscribers", "subscribersPremium" })
                 ((System.Collections.IDictionary)typeof(MessagePasser).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }
 

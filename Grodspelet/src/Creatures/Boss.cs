@@ -372,9 +372,9 @@ namespace Grodspelet.Creatures
 					// if scaling lasts long enough.
 					Tint.A -= (byte)(elapsedTime * 0.2);
 
-					var cf = baubles.Where(b => b is BLookingHead).Cast<BLookingHead>();
+					var lookingHeads = baubles.Where(b => b is BLookingHead).Cast<BLookingHead>();
 
-					foreach (BLookingHead b in cf)
+					foreach (BLookingHead b in lookingHeads)
 					{
 						if (b is BBossFrog)
 						{

@@ -79,7 +79,7 @@ namespace Grodspelet.Screens
         // LIGHTS
         private readonly RenderTarget2D lightTarget;
         private readonly Texture2D lightTexture;
-        private readonly Vector2 vpOrigins;
+        private readonly Vector2 lightOrigin;
 
         // Surface
         private readonly RenderTarget2D surfaceTarget;
@@ -242,7 +242,7 @@ namespace Grodspelet.Screens
             // LIGHTS
             lightTarget = new RenderTarget2D(graphicsDevice, Grodspelet.ScreenBounds.Width, Grodspelet.ScreenBounds.Height);
             lightTexture = Grodspelet.content.Load<Texture2D>(@"Graphics\Light32");
-            vpOrigins = new Vector2(lightTexture.Width * 0.5f, lightTexture.Height * 0.5f);
+            lightOrigin = new Vector2(lightTexture.Width * 0.5f, lightTexture.Height * 0.5f);
 
             // Surface
             surfaceTarget = new RenderTarget2D(graphicsDevice, Grodspelet.ScreenBounds.Width, Grodspelet.ScreenBounds.Height);
@@ -757,18 +757,18 @@ namespace Grodspelet.Screens
 
             spriteBatch.End();
         }
-        private void RenderLight(SpriteBatch spriteBatch, Sprite vp)
+        private void RenderLight(SpriteBatch spriteBatch, Sprite sprite)
         {
             for (int i = 0; i < 5; i++)
             {
                 spriteBatch.Draw(
                     lightTexture,
-                    vp.Position,
+                    sprite.Position,
                     null,
-                    vp.GlowColor,
+                    sprite.GlowColor,
                     0f,
-                    vpOrigins,
-                    vp.GlowSize,
+                    lightOrigin,
+                    sprite.GlowSize,
                     SpriteEffects.None,
                     0f);
             }

@@ -263,7 +263,7 @@ namespace Grodspelet.World
 	         * Exempel på linje:
 	         * 1Speed:-0.3,-0.2
 	        */
-            layerSpeed = new BasicParts.Vector2(FixFloat(rowSplit[1]), FixFloat(rowSplit[2]));
+            layerSpeed = new BasicParts.Vector2(ParseFloat(rowSplit[1]), ParseFloat(rowSplit[2]));
             // The counter moves on so only the next numbered Speed row matches.
             speedIndex++;
         }
@@ -272,7 +272,7 @@ namespace Grodspelet.World
         /// Parses the number as written, with '.' as the decimal point whatever the machine's
         /// culture: "-0.3" gives -0.3 and "0.25" gives 0.25.
         /// </summary>
-        private float FixFloat(string s)
+        private float ParseFloat(string s)
         {
             return float.Parse(s.Trim(), System.Globalization.CultureInfo.InvariantCulture);
         }

@@ -33,7 +33,7 @@ namespace Grodspelet.World
         public List<Sprite> TempPropsF;
 
         public static int MaxDepth;
-        private VideoPlayer plyr;
+        private VideoPlayer videoPlayer;
         private Video trailerVideo;
 
         public Props propSurfaceBottom;
@@ -317,7 +317,7 @@ namespace Grodspelet.World
         /// <param name="spriteBatch"></param>
         /// <param name="s"></param>
         /// <param name="col"></param>
-        private void DrawCollBoxx(SpriteBatch spriteBatch, Sprite s, Color col)
+        private void DrawCollBox(SpriteBatch spriteBatch, Sprite s, Color col)
         {
             spriteBatch.Draw(black, s.Position, null, Color.Black, 0, Vector2.Zero, 5f, SpriteEffects.None, 0f);
             spriteBatch.Draw(black, s.Position - new Vector2(s.Size), null, col, 0, new Vector2(0, 0), s.Size * 2, SpriteEffects.None, 0f);
@@ -488,7 +488,7 @@ namespace Grodspelet.World
             fading = true;
             fadeTime = time;
             wantedFade = 255;
-            f = 0;
+            fadeProgress = 0;
         }
         public void FadeIn(int time)
         {
@@ -496,44 +496,44 @@ namespace Grodspelet.World
             fading = true;
             fadeTime = time;
             wantedFade = 0;
-            f = 0;
+            fadeProgress = 0;
         }
 
         private bool fading;
         private int wantedFade;
         private int fadeTime;
         private Color startFadeColor;
-        float f;
+        float fadeProgress;
         private Color filterColor;
 
         public void UpdateFade(int elapsedTime)//fading.
         {
             if (fading)
             {
-                // The lerp uses f before it is increased, so the first fading frame still shows
-                // the start colour.
-                filterColor = Color.Lerp(startFadeColor, new Color(0,0,0,wantedFade), f);
+                // The lerp uses fadeProgress before it is increased, so the first fading frame still
+                // shows the start colour.
+                filterColor = Color.Lerp(startFadeColor, new Color(0,0,0,wantedFade), fadeProgress);
                 // Example: fadeTime 500 and elapsedTime 16 add 0.032 per frame, so the fade takes
                 // about 32 frames.
-                f += (float)elapsedTime / (float)fadeTime;
+                fadeProgress += (float)elapsedTime / (float)fadeTime;
                 if (demoEnded)
                 {
-                    // After the demo ends, listeners get the remaining fraction, 1 - f, so they
-                    // fade along with the screen.
-                    MessagePasser.Send(new Message((int)Msgs.fadeOut, 1-f,this));
+                    // After the demo ends, listeners get the remaining fraction, 1 - fadeProgress, so
+                    // they fade along with the screen.
+                    MessagePasser.Send(new Message((int)Msgs.fadeOut, 1-fadeProgress,this));
                 }
-                // At the end the colour is set to the exact target, because f can overshoot 1. The
-                // camera speed depends on the direction: 0.03 after a fade-in to clear, 0.3 after
-                // a fade-out to black.
-                if (f>=1)
+                // At the end the colour is set to the exact target, because fadeProgress can
+                // overshoot 1. The camera speed depends on the direction: 0.03 after a fade-in to
+                // clear, 0.3 after a fade-out to black.
+                if (fadeProgress>=1)
                 {
                     GameState.SetCameraSpeed((wantedFade == 0 ? 0.03f : 0.3f));
                     filterColor = new Color(0, 0, 0, wantedFade);
                     fading = false;
-                    f = 0;
+                    fadeProgress = 0;
                     if (demoEnded)
                     {
-                        plyr.Play(trailerVideo);
+                        videoPlayer.Play(trailerVideo);
                     }
                 }
             }
