@@ -202,15 +202,15 @@ namespace Grodspelet.Creatures
         }
         public override IAttribute CloneDeep()
         {
-            List<Behaviours.IBehaviour> b1 = new List<Behaviours.IBehaviour>(behaviours.Count);
-            behaviours.ForEach(be => b1.Add((Behaviours.IBehaviour)be.CloneDeep()));
-            List<Baubles.IBauble> b2 = new List<Baubles.IBauble>(baubles.Count);
-            baubles.ForEach(ba => b2.Add((Baubles.IBauble)ba.CloneDeep()));
+            List<Behaviours.IBehaviour> tempBehaviours = new List<Behaviours.IBehaviour>(behaviours.Count);
+            behaviours.ForEach(be => tempBehaviours.Add((Behaviours.IBehaviour)be.CloneDeep()));
+            List<Baubles.IBauble> tempBaubles = new List<Baubles.IBauble>(baubles.Count);
+            baubles.ForEach(ba => tempBaubles.Add((Baubles.IBauble)ba.CloneDeep()));
             // Health starts at HealthMax in the clone. Passing null for the sequences lets Init
             // fill in the defaults.
             return new Enemy(Art, Position, Size, Tint, Scale, Depth, Luminous, GlowSize, HealthMax,
                 MaxVelocity, AccVelocity, DecVelocity, DeathTint, poisoned, Damage, Pushback, KnockbackDec, (IDeath)death.CloneDeep(),
-                (IHunt)hunt.CloneDeep(), (ITarget)target.CloneDeep(), b1, b2, Alive,
+                (IHunt)hunt.CloneDeep(), (ITarget)target.CloneDeep(), tempBehaviours, tempBaubles, Alive,
                 Velocity, CloneAnimations(), null);
         }
 
